@@ -109,18 +109,20 @@ namespace UnityEngine
 
             Stopwatch clock = Stopwatch.StartNew();
             float waitUntil = 0, idleSince = -1, inputEndedAt = -1;
+            bool started = false;
             while (!quitting)
             {
                 float now = (float)clock.Elapsed.TotalSeconds;
                 Time.deltaTime = Math.Max(now - Time.time, 0.001f);
                 Time.time = now;
                 string command;
-                if (now >= waitUntil && lines.TryTake(out command))
+                // No input reaches the program before its first frame (the scripts' Start).
+                if (started && now >= waitUntil && lines.TryTake(out command))
                 {
                     waitUntil = Execute(command, now);
                     idleSince = -1;
                 }
-                else if (lines.IsCompleted && now >= waitUntil)
+                else if (started && lines.IsCompleted && now >= waitUntil)
                 {
                     if (inputEndedAt < 0) inputEndedAt = now;
                     if (Scene.Busy) idleSince = -1;
@@ -129,11 +131,13 @@ namespace UnityEngine
                 }
                 Scene.Frame();
                 Input.EndFrame();
+                started = true;
                 int rest = (int)((FrameSeconds - ((float)clock.Elapsed.TotalSeconds - now)) * 1000);
                 if (rest > 0) Thread.Sleep(rest);
             }
             Scene.DestroyAll();
             Scene.roots.Clear();
+            Application.dataPathMade = false;
             Debug.Log("Player quit");
         }
 

@@ -95,15 +95,18 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>Made once a run, at its first use, as the player makes it at start-up.</summary>
         public static string persistentDataPath
         {
             get
             {
                 string path = Path.Combine(Home, "Data");
-                Directory.CreateDirectory(path);
+                if (!dataPathMade) Directory.CreateDirectory(path);
+                dataPathMade = true;
                 return path;
             }
         }
+        internal static bool dataPathMade;
 
         public static string dataPath { get { return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "HMScanner_Data"); } }
 
