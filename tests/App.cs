@@ -53,6 +53,7 @@ namespace HMScanner.Tests
             CommonData.app_key = "hmscanner-pc";
             CommonData.app_secret = "hmscanner-pc-secret";
             InterceptKeys.GetQuickKeyDown = true;
+            lock (output) output.Clear();
             TextWriter console = Console.Out;
             TextReader input = Console.In;
             Console.SetOut(new Capture(output));
@@ -97,7 +98,16 @@ namespace HMScanner.Tests
         {
             readonly IEnumerator<string> lines;
             public ScriptReader(IEnumerator<string> lines) { this.lines = lines; }
-            public override string ReadLine() { return lines.MoveNext() ? lines.Current : null; }
+            /// <summary>A script that gives up waiting ends the input, so the run ends and the test fails on what it saw.</summary>
+            public override string ReadLine()
+            {
+                try { return lines.MoveNext() ? lines.Current : null; }
+                catch (TimeoutException e)
+                {
+                    Console.WriteLine("script: " + e.Message);
+                    return null;
+                }
+            }
         }
     }
 }

@@ -281,7 +281,13 @@ public class CountManager : MonoBehaviour {
 
     private void Start()
     {
-
+        //第一次运行时显示开机引导
+        if (PlayerPrefs.GetInt("showBootPage", 1) == 1)
+        {
+            PlayerPrefs.SetInt("showBootPage", 0);
+            bootPage1.transform.parent.gameObject.SetActive(true);
+            bootPage1.SetActive(true);
+        }
     }
 
     /// <summary>

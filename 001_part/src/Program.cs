@@ -14,6 +14,8 @@ public static class Program
 
         GameObject ui = new GameObject("Canvas");
         ui.tag = "UI";
+        //场景中登录面板初始隐藏，没有存储的 token 时由 CountManager 显示
+        ui.transform.Find("Panel/MainPage/loginPanel").gameObject.SetActive(false);
         ui.AddComponent<LoadManager>();
         ui.AddComponent<UpdateManager>();
         ui.AddComponent<LayoutManager>();

@@ -324,6 +324,7 @@ public class SecondPageManager : MonoBehaviour
 
         historys = fileList.transform.Find("histories_bg").gameObject;
         historys.SetActive(false);
+        fileList.transform.Find("bg/histories").GetComponent<Button>().onClick.AddListener(() => historys.SetActive(true));
 
         fileList_SaveBtn = fileList.transform.Find("bg/save").GetComponent<Button>();
         fileList_SaveBtn.onClick.AddListener(() =>
