@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
@@ -21,6 +22,35 @@ namespace HMScanner.Tests
                 }
                 bmp.Save(path, ImageFormat.Png);
             }
+            return path;
+        }
+
+        /// <summary>A PDF of A4 pages, one line of Helvetica text on each.</summary>
+        public static string Pdf(string folder, string name, params string[] pages)
+        {
+            List<string> objects = new List<string> { "<< /Type /Catalog /Pages 2 0 R >>", null, "<< /Type /Font /Subtype /Type1 /BaseFont /Helvetica >>" };
+            List<string> kids = new List<string>();
+            foreach (string text in pages)
+            {
+                string content = "BT /F1 36 Tf 72 700 Td (" + text + ") Tj ET";
+                objects.Add("<< /Length " + content.Length + " >>\nstream\n" + content + "\nendstream");
+                objects.Add("<< /Type /Page /Parent 2 0 R /MediaBox [0 0 595 842] /Resources << /Font << /F1 3 0 R >> >> /Contents " + (objects.Count) + " 0 R >>");
+                kids.Add(objects.Count + " 0 R");
+            }
+            objects[1] = "<< /Type /Pages /Kids [" + string.Join(" ", kids) + "] /Count " + pages.Length + " >>";
+            System.Text.StringBuilder pdf = new System.Text.StringBuilder("%PDF-1.4\n");
+            List<int> offsets = new List<int>();
+            for (int i = 0; i < objects.Count; i++)
+            {
+                offsets.Add(pdf.Length);
+                pdf.Append(i + 1).Append(" 0 obj\n").Append(objects[i]).Append("\nendobj\n");
+            }
+            int xref = pdf.Length;
+            pdf.Append("xref\n0 ").Append(objects.Count + 1).Append("\n0000000000 65535 f \n");
+            foreach (int offset in offsets) pdf.Append(offset.ToString("0000000000")).Append(" 00000 n \n");
+            pdf.Append("trailer\n<< /Size ").Append(objects.Count + 1).Append(" /Root 1 0 R >>\nstartxref\n").Append(xref).Append("\n%%EOF\n");
+            string path = Path.Combine(folder, name);
+            File.WriteAllText(path, pdf.ToString());
             return path;
         }
     }
