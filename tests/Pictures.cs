@@ -25,6 +25,25 @@ namespace HMScanner.Tests
             return path;
         }
 
+        /// <summary>A page with a line of text, a picture (a coloured block), and a line below it.</summary>
+        public static string PageWithPicture(string folder, string name, string above, string below)
+        {
+            string path = Path.Combine(folder, name);
+            using (Bitmap bmp = new Bitmap(800, 900))
+            using (Graphics g = Graphics.FromImage(bmp))
+            using (Font font = new Font(FontFamily.GenericSansSerif, 28))
+            using (System.Drawing.Drawing2D.LinearGradientBrush brush = new System.Drawing.Drawing2D.LinearGradientBrush(new Rectangle(150, 250, 500, 400), Color.OrangeRed, Color.DarkBlue, 45f))
+            {
+                g.Clear(Color.White);
+                g.DrawString(above, font, Brushes.Black, 40, 80);
+                g.FillRectangle(brush, 150, 250, 500, 400);
+                for (int i = 0; i < 40; i++) g.FillEllipse(i % 2 == 0 ? Brushes.Yellow : Brushes.Green, 160 + (i * 37) % 460, 260 + (i * 53) % 360, 30, 20);
+                g.DrawString(below, font, Brushes.Black, 40, 760);
+                bmp.Save(path, ImageFormat.Png);
+            }
+            return path;
+        }
+
         /// <summary>A PDF of A4 pages, one line of Helvetica text on each.</summary>
         public static string Pdf(string folder, string name, params string[] pages)
         {

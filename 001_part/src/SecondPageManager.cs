@@ -385,10 +385,22 @@ public class SecondPageManager : MonoBehaviour
         {
             string s = ImageManager._instance.TextField.text.Substring(ImageManager._instance.TextField.selectionAnchorPosition, ImageManager._instance.TextField.caretPosition - ImageManager._instance.TextField.selectionAnchorPosition);
             Debug.Log(ImageManager._instance.TextField.selectionAnchorPosition);
+            GUIUtility.systemCopyBuffer = s;
+            ImageManager._instance.TextField.text = ImageManager._instance.TextField.text.Remove(ImageManager._instance.TextField.selectionAnchorPosition, s.Length);
             lastList.SetActive(false);
         });
         editList_copyBtn = editList.transform.Find("copy").GetComponent<Button>();
+        editList_copyBtn.onClick.AddListener(() =>
+        {
+            GUIUtility.systemCopyBuffer = ImageManager._instance.TextField.text.Substring(ImageManager._instance.TextField.selectionAnchorPosition, ImageManager._instance.TextField.caretPosition - ImageManager._instance.TextField.selectionAnchorPosition);
+            lastList.SetActive(false);
+        });
         editList_pasteBtn = editList.transform.Find("paste").GetComponent<Button>();
+        editList_pasteBtn.onClick.AddListener(() =>
+        {
+            ImageManager._instance.TextField.text = ImageManager._instance.TextField.text.Insert(ImageManager._instance.TextField.caretPosition, GUIUtility.systemCopyBuffer);
+            lastList.SetActive(false);
+        });
 
         toolList = secondPage.transform.Find("List/ToolList").gameObject;
         toolList.SetActive(false);

@@ -1,7 +1,8 @@
 // Unity stand-in: the player. It runs frames in real time and, between frames, takes typed
 // commands from standard input, one a line, in place of a screen, a mouse and a keyboard:
 //   click PATH            press a Button or Toggle (nothing happens on an inactive or off one)
-//   type PATH TEXT        set an InputField's text (\n in TEXT is a new line)
+//   type PATH TEXT        set an InputField's text (\n in TEXT is a new line); the caret ends after it
+//   select PATH FROM TO   select an InputField's text from one position to another (mouse drag)
 //   key KEY [KEY...]      hold keys for one frame (KeyCode names: LeftControl Z, DownArrow ...)
 //   mouse down|move|up X Y   the left mouse button at a screen point
 //   scroll N              the mouse wheel for one frame
@@ -156,6 +157,7 @@ namespace UnityEngine
                 {
                     case "click": Click(rest); break;
                     case "type": Type(rest); break;
+                    case "select": Select(rest); break;
                     case "key":
                         foreach (string k in rest.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)) Input.keysDown.Add((KeyCode)Enum.Parse(typeof(KeyCode), k, true));
                         break;
@@ -211,10 +213,27 @@ namespace UnityEngine
                 UI.InputField field = t == null ? null : t.gameObject.components.OfType<UI.InputField>().FirstOrDefault();
                 if (field == null) continue;
                 if (!field.Clickable) Console.WriteLine("(not clickable: inactive or off)");
-                else field.text = cut < rest.Length ? rest.Substring(cut + 1).Replace("\\n", "\n") : string.Empty;
+                else
+                {
+                    field.text = cut < rest.Length ? rest.Substring(cut + 1).Replace("\\n", "\n") : string.Empty;
+                    field.caretPosition = field.selectionAnchorPosition = field.text.Length;
+                }
                 return;
             }
             Console.WriteLine("no input field at the start of " + rest);
+        }
+
+        static void Select(string rest)
+        {
+            string[] p = rest.Split(' ');
+            Transform t = Root.Lookup(string.Join(" ", p, 0, p.Length - 2));
+            UI.InputField field = t == null ? null : t.gameObject.components.OfType<UI.InputField>().FirstOrDefault();
+            if (field == null) Console.WriteLine("no input field at " + rest);
+            else
+            {
+                field.selectionAnchorPosition = Mathf.Clamp(int.Parse(p[p.Length - 2]), 0, field.text.Length);
+                field.caretPosition = Mathf.Clamp(int.Parse(p[p.Length - 1]), 0, field.text.Length);
+            }
         }
 
         static void Mouse(string rest)

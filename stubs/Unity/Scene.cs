@@ -84,6 +84,7 @@ namespace UnityEngine
             Dictionary<Object, Object> map = new Dictionary<Object, Object>();
             List<KeyValuePair<Component, Component>> pairs = new List<KeyValuePair<Component, Component>>();
             GameObject copy = CloneTree(source, map, pairs);
+            copy.name = source.name + "(Clone)";
             foreach (KeyValuePair<Component, Component> p in pairs) p.Key.CopyTo(p.Value, map);
             if (parent != null)
             {
