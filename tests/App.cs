@@ -18,6 +18,7 @@ namespace HMScanner.Tests
     {
         public static readonly Server Service = StartService();
         public readonly string Home = Path.Combine(Path.GetTempPath(), "hmscanner-test-" + Guid.NewGuid().ToString("N"));
+        /// <summary>The dialogs' answers for the next run, in order.</summary>
         public readonly List<string> DialogAnswers = new List<string>();
         readonly StringBuilder output = new StringBuilder();
 
@@ -47,12 +48,16 @@ namespace HMScanner.Tests
         {
             string dialog = Path.Combine(Home, "dialog.txt");
             File.WriteAllLines(dialog, DialogAnswers);
+            DialogAnswers.Clear();
             Environment.SetEnvironmentVariable("HMSCANNER_HOME", Home);
             Environment.SetEnvironmentVariable("HMSCANNER_DIALOG", dialog);
             CommonData.URL = Service.Base;
             CommonData.app_key = "hmscanner-pc";
             CommonData.app_secret = "hmscanner-pc-secret";
+            // What a new process of the program starts with.
             InterceptKeys.GetQuickKeyDown = true;
+            CountManager.userPhoneNum = null;
+            UpdateManager.NotNetWork = false;
             lock (output) output.Clear();
             TextWriter console = Console.Out;
             TextReader input = Console.In;

@@ -24,15 +24,16 @@ namespace HMScanner.Tests
             App app = new App();
             string first = Pictures.Page(app.Home, "first.png", "one");
             string second = Pictures.Page(app.Home, "second.png", "two");
-            app.DialogAnswers.AddRange(new[] { first, second });
+            app.DialogAnswers.Add(first);
             app.Run(SignedIn(app, "13700000001", "click Panel/MainPage/Tools/Add", "wait 0.5", "quit"));
+            app.DialogAnswers.Add(second);
             string output = app.Run("wait 0.5", "click Panel/MainPage/Tools/Add", "wait 0.5", "click Panel/MainPage/Top/fileBtn",
                 "click " + FileList + "bg/histories", "click " + FileList + "histories_bg/RefreshBtn", "wait 0.3",
                 "show " + FileList + "histories_bg/histories", "click " + FileList + "histories_bg/histories/file1", "wait 1",
                 "show Panel/MainPage/Middle/LeftPanel/Scroll View/Viewport/Content", "quit");
             string rows = output.Substring(output.IndexOf("> show " + FileList));
             Assert.True(rows.IndexOf("file1") < rows.IndexOf("file0"), "newest first");
-            Assert.Contains(second.Substring(second.LastIndexOf('\\') + 1).Substring(0, 12) + "...", rows);
+            Assert.Contains("Text \"second.png\"", rows);
             Assert.Contains("Item_1", rows.Substring(rows.IndexOf("> show Panel/MainPage/Middle")));
         }
 

@@ -66,14 +66,15 @@ namespace HMScanner.Tests
             string output = app.Run(Then(Opened(app, "13600000001", files), Check()));
             Assert.True(saved);
             Assert.Matches(@"Item_0\n\s+Toggle \[toggle on\]", output);
-            Assert.Contains("Label \"file...pdf_1\"", output);
+            Assert.Contains("Label \"alpha.png\"", output);
+            Assert.Contains("Label \"repo...pdf_1\"", output);
             Assert.Contains("一共 4 页", output);
             string[] texts = output.Split(new[] { "> show " + Text }, StringSplitOptions.None);
             Assert.Contains("Hello scanner", texts[1]);
             Assert.Contains("Second page", texts[2]);
             Assert.Contains("Report one", texts[3]);
             Assert.Contains("Report two", texts[4]);
-            Assert.Contains("fileName \"report.pdf_1     一共 4 页\"", output.Replace("file:////", "").Replace(app.Home.TrimStart('/') + "/", ""));
+            Assert.Contains("fileName \"report.pdf_1     一共 4 页\"", output);
         }
 
         [Fact]

@@ -333,6 +333,7 @@ public class SecondPageManager : MonoBehaviour
             lastList.SetActive(false);
         });
         fileList_PutOutBtn = fileList.transform.Find("bg/PutOut").GetComponent<Button>();
+        fileList_PutOutBtn.onClick.AddListener(() => putOutList.SetActive(true));
         putOutList = fileList.transform.Find("putoutbg").gameObject;
         putOutList.SetActive(false);
         list_putAll = putOutList.transform.Find("all").GetComponent<Button>();
@@ -2651,7 +2652,7 @@ public class SecondPageManager : MonoBehaviour
                         }
 
                     }
-                    else if (textSplit.Length == 1)
+                    else if (textSplit.Length == 1 && contentSplitContent[1].StartsWith("SubTexture"))
                     {
                         UnityEngine.Debug.Log("有1张图片没文字");
                         string[] subInfo = textSplit[0].Split(new char[] { ',' });
@@ -2693,7 +2694,9 @@ public class SecondPageManager : MonoBehaviour
 
 
         // The save dialog fills Saveofn.file with a null-padded path; the text before the first
-        // '\0' is the chosen path.
+        // '\0' is the chosen path. The buffer is made anew for each dialog, since the call gives
+        // back only that path.
+        InitSaveFileName();
         if (DllScript.GetSaveFileName(Saveofn))
         {
             string[] splitSave = { "\0" };
@@ -2898,6 +2901,7 @@ public class SecondPageManager : MonoBehaviour
                 }
             }
 
+            InitSaveFileName();
             if (DllScript.GetSaveFileName(Saveofn))
             {
                 string[] splitSave = { "\0" };

@@ -4,7 +4,7 @@
  * HMSCANNER_DIALOG names (the terminal by default): a path, or several as
  * "folder|name|name"; an empty line cancels. The answer is written into the caller's
  * lpstrFile buffer as Windows does: one full path, or the folder and each name
- * separated by NULs and ended by two. */
+ * separated by NULs and ended by two, with backslashes for separators. */
 #include <string.h>
 #include "answer.h"
 
@@ -28,9 +28,12 @@ static int ask(const char *kind, OPENFILENAME *ofn)
         return 0;
     memset(ofn->file, 0, len + 2);
     memcpy(ofn->file, line, len);
-    for (size_t i = 0; i < len; i++)
+    for (size_t i = 0; i < len; i++) {
         if (ofn->file[i] == '|')
             ofn->file[i] = '\0';
+        else if (ofn->file[i] == '/')
+            ofn->file[i] = '\\';
+    }
     return 1;
 }
 
