@@ -55,7 +55,7 @@ namespace HMScanner.Tests
             CommonData.app_key = "hmscanner-pc";
             CommonData.app_secret = "hmscanner-pc-secret";
             // What a new process of the program starts with.
-            InterceptKeys.GetQuickKeyDown = true;
+            InterceptKeys.GetQuickKeyDown = false;
             CountManager.userPhoneNum = null;
             UpdateManager.NotNetWork = false;
             lock (output) output.Clear();
@@ -72,7 +72,6 @@ namespace HMScanner.Tests
                 Console.SetOut(console);
                 Console.SetIn(input);
             }
-            File.WriteAllText("/tmp/last-run.txt", Output);
             return Output;
         }
 

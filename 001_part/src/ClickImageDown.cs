@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
@@ -89,12 +90,13 @@ public class ClickImageDown : MonoBehaviour
         manager.ToScale = true;
     }
 
-    //按显示的方向上传识别
-    public void ToOCR()
+    //按显示的方向上传识别；region 为绘制区域时只识别该区域
+    public void ToOCR(Texture2D region = null)
     {
-        byte[] bytes = PageSprite(null).texture.EncodeToPNG();
+        Texture2D texture = region ?? PageSprite(null).texture;
+        byte[] bytes = texture.EncodeToPNG();
         string fileName = LoadManager.GetMD5Hash(bytes) + ".png";
-        ImageManager._instance.uploading.Add(new KeyValuePair<string, ClickImageDown>(fileName, this));
+        ImageManager._instance.uploading.Add(Tuple.Create(fileName, this, texture));
         LoadManager._instance.StartCoroutine(LoadManager._instance.UpLoadImage(bytes, this, fileName, ImageManager._instance.To_OCRIdentify));
     }
 

@@ -53,8 +53,8 @@ public class ImageManager : MonoBehaviour
     //各页识别并编辑后的结果
     public Dictionary<int, Result> OCRIdentifyEditDic = new Dictionary<int, Result>();
     public string upload_time = string.Empty;
-    //已上传等待识别的页面：上传文件名与页面
-    public List<KeyValuePair<string, ClickImageDown>> uploading = new List<KeyValuePair<string, ClickImageDown>>();
+    //已上传等待识别的页面：上传文件名、页面与上传的图片
+    public List<Tuple<string, ClickImageDown, Texture2D>> uploading = new List<Tuple<string, ClickImageDown, Texture2D>>();
 
     void Awake()
     {
@@ -170,12 +170,13 @@ public class ImageManager : MonoBehaviour
     IEnumerator OCRIdentify(string url)
     {
         string fileName = url.Substring(url.LastIndexOf('/') + 1);
-        int index = uploading.FindIndex(p => p.Key == fileName);
+        int index = uploading.FindIndex(p => p.Item1 == fileName);
         if (index < 0)
         {
             yield break;
         }
-        ClickImageDown item = uploading[index].Value;
+        ClickImageDown item = uploading[index].Item2;
+        Texture2D page = uploading[index].Item3;
         uploading.RemoveAt(index);
 
         WWWForm form = new WWWForm();
@@ -194,7 +195,7 @@ public class ImageManager : MonoBehaviour
                 JsonData json = JsonMapper.ToObject(www.text);
                 if ((int)json["code"] == 0)
                 {
-                    SetResult(item, json["data"]);
+                    SetResult(item, page, json["data"]);
                     success = true;
                 }
             }
@@ -214,9 +215,8 @@ public class ImageManager : MonoBehaviour
     /// <summary>
     /// 识别结果按阅读顺序排成文字行与图片：每行一段文字和一个校对框，每张图片记下其上方的行数、横坐标和从页面截下的图。
     /// </summary>
-    void SetResult(ClickImageDown item, JsonData data)
+    void SetResult(ClickImageDown item, Texture2D page, JsonData data)
     {
-        Texture2D page = item.PageSprite(null).texture;
         List<JsonData> blocks = new List<JsonData>();
         for (int i = 0; i < data["lines"].Count; i++)
         {

@@ -414,6 +414,7 @@ public class SecondPageManager : MonoBehaviour
         tool_formulaList = toolList.transform.Find("formulabg").gameObject;
         tool_formulaList.SetActive(false);
         toolList_FormulaRecognizeBtn = toolList.transform.Find("Formula recognition").GetComponent<Button>();
+        toolList_FormulaRecognizeBtn.onClick.AddListener(() => tool_formulaList.SetActive(true));
 
         list_InnerBtn = tool_formulaList.transform.Find("InnerBtn").GetComponent<Button>();
         list_InnerBtn.onClick.AddListener(() =>

@@ -53,11 +53,10 @@ namespace UnityEngine
         public static float Clamp(float value, float min, float max) { return value < min ? min : value > max ? max : value; }
         public static int Clamp(int value, int min, int max) { return value < min ? min : value > max ? max : value; }
         public static int CeilToInt(float f) { return (int)Math.Ceiling(f); }
-        public static int RoundToInt(float f) { return (int)Math.Round(f); }
         public static float Abs(float f) { return Math.Abs(f); }
         public static int Abs(int i) { return Math.Abs(i); }
-        public static int Min(int a, int b) { return Math.Min(a, b); }
-        public static int Max(int a, int b) { return Math.Max(a, b); }
+        public static float Min(float a, float b) { return Math.Min(a, b); }
+        public static float Max(float a, float b) { return Math.Max(a, b); }
     }
 
     public static class Random
