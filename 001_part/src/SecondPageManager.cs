@@ -1974,8 +1974,9 @@ public class SecondPageManager : MonoBehaviour
         return index;
     }
     /// <summary>
-    /// Prepares the save-file dialog data once, owned by the window in the foreground at start,
-    /// with Word filters. The buffers are 1024 characters for the path and 64 for the title.
+    /// Prepares the save-file dialog data before each dialog, owned by the window in the
+    /// foreground, with Word filters. The buffers are 1024 characters for the path and 64 for the
+    /// title.
     /// </summary>
     private void InitSaveFileName()
     {
