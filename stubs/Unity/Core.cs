@@ -184,7 +184,6 @@ namespace UnityEngine
             }
         }
 
-        public void SetParent(Transform p) { parent = p; }
         public int childCount { get { return children.Count; } }
         public Transform GetChild(int index) { return children[index]; }
         public int GetSiblingIndex() { return parentTransform == null ? 0 : parentTransform.children.IndexOf(this); }

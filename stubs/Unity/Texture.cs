@@ -101,8 +101,6 @@ namespace UnityEngine
             if (x >= 0 && y >= 0 && x < width && y < height) pixels[y * width + x] = color;
         }
 
-        public Color[] GetPixels() { return (Color[])pixels.Clone(); }
-
         public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
         {
             if (x < 0 || y < 0 || blockWidth < 0 || blockHeight < 0 || x + blockWidth > width || y + blockHeight > height)
@@ -129,18 +127,17 @@ namespace UnityEngine
     public class Sprite : Object
     {
         public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
         {
-            return new Sprite { texture = texture, rect = rect };
+            return new Sprite { texture = texture };
         }
 
         /// <summary>A blank placeholder for missing art.</summary>
         public static Sprite Blank(string name)
         {
             Texture2D t = new Texture2D(1, 1);
-            return new Sprite { texture = t, rect = new Rect(0, 0, 1, 1), name = name };
+            return new Sprite { texture = t, name = name };
         }
     }
 }

@@ -20,7 +20,6 @@ namespace UnityEngine
         public float x, y, z;
         public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
         public static Vector3 one { get { return new Vector3(1, 1, 1); } }
-        public static Vector3 zero { get { return new Vector3(0, 0, 0); } }
         public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }
         public static Vector3 operator -(Vector3 a, Vector3 b) { return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z); }
         public static implicit operator Vector3(Vector2 v) { return new Vector3(v.x, v.y, 0); }
@@ -45,7 +44,6 @@ namespace UnityEngine
         public float r, g, b, a;
         public Color(float r, float g, float b, float a = 1f) { this.r = r; this.g = g; this.b = b; this.a = a; }
         public static Color white { get { return new Color(1, 1, 1, 1); } }
-        public static Color clear { get { return new Color(0, 0, 0, 0); } }
     }
 
     public static class Mathf
@@ -75,7 +73,6 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) { Console.WriteLine(message); }
-        public static void LogWarning(object message) { Console.WriteLine("Warning: " + message); }
         public static void LogError(object message) { Console.WriteLine("Error: " + message); }
         public static void LogException(Exception e) { Console.WriteLine("Exception: " + e); }
     }
@@ -106,8 +103,6 @@ namespace UnityEngine
             }
         }
         internal static bool dataPathMade;
-
-        public static string dataPath { get { return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "HMScanner_Data"); } }
 
         internal static string prefsFile { get { return Path.Combine(Home, "PlayerPrefs.txt"); } }
 

@@ -133,7 +133,6 @@ namespace UnityEngine.Networking
     {
         internal byte[] data = new byte[0];
         public string text { get { return Encoding.UTF8.GetString(data); } }
-        public byte[] bytes { get { return data; } }
     }
 
     public class UnityWebRequestAsyncOperation : AsyncOperation
@@ -160,7 +159,6 @@ namespace UnityEngine.Networking
         }
 
         public static UnityWebRequest Put(string uri, byte[] bodyData) { return new UnityWebRequest(uri, "PUT", bodyData); }
-        public static UnityWebRequest Get(string uri) { return new UnityWebRequest(uri, "GET", null); }
 
         public void SetRequestHeader(string name, string value) { headers[name] = value; }
 
@@ -179,7 +177,6 @@ namespace UnityEngine.Networking
 
         public bool isNetworkError { get { return error != null && status == 0; } }
         public bool isHttpError { get { return status >= 400; } }
-        public long responseCode { get { return status; } }
         public void Dispose() { }
     }
 }
