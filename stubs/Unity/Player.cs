@@ -99,11 +99,18 @@ namespace UnityEngine
             Debug.Log("Player started, arguments: " + string.Join(" ", args));
             quitting = false;
             BlockingCollection<string> lines = new BlockingCollection<string>();
+            // The next line is read only once the one before has run, so that a dialog reading the
+            // same terminal gets the line typed for it.
+            SemaphoreSlim ran = new SemaphoreSlim(0);
             TextReader input = Console.In;
             Thread reader = new Thread(() =>
             {
                 string line;
-                while ((line = input.ReadLine()) != null) lines.Add(line);
+                while ((line = input.ReadLine()) != null)
+                {
+                    lines.Add(line);
+                    ran.Wait();
+                }
                 lines.CompleteAdding();
             }) { IsBackground = true };
             reader.Start();
@@ -121,6 +128,7 @@ namespace UnityEngine
                 if (started && now >= waitUntil && lines.TryTake(out command))
                 {
                     waitUntil = Execute(command, now);
+                    ran.Release();
                     idleSince = -1;
                 }
                 else if (started && lines.IsCompleted && now >= waitUntil)
