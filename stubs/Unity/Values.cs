@@ -175,11 +175,10 @@ namespace UnityEngine
 
     public static class Resources
     {
-        /// <summary>Missing art: a blank placeholder of the asked type.</summary>
+        /// <summary>Missing art: a blank placeholder sprite (the scripts load sprites only).</summary>
         public static T Load<T>(string path) where T : Object
         {
-            object blank = typeof(T) == typeof(Sprite) ? (object)Sprite.Blank(path) : new Texture2D(1, 1) { name = path };
-            return (T)blank;
+            return (T)(object)Sprite.Blank(path);
         }
         public static void UnloadUnusedAssets() { }
     }
