@@ -14,7 +14,8 @@ public class OpenFileName
     public string customFilter = null;
     public int maxCustFilter = 0;
     public int filterIndex = 0;
-    public string file = null;
+    //文件名缓冲区：多选时对话框写入 目录\0文件名\0文件名\0\0，经 file 整个读回
+    private IntPtr fileBuffer = IntPtr.Zero;
     public int maxFile = 0;
     public string fileTitle = null;
     public int maxFileTitle = 0;
@@ -30,6 +31,14 @@ public class OpenFileName
     public IntPtr reservedPtr = IntPtr.Zero;
     public int reservedInt = 0;
     public int flagsEx = 0;
+
+    public string file
+    {
+        get { return Marshal.PtrToStringAuto(fileBuffer, maxFile); }
+        set { Marshal.FreeHGlobal(fileBuffer); fileBuffer = Marshal.StringToHGlobalAuto(value); maxFile = value.Length; }
+    }
+
+    ~OpenFileName() { Marshal.FreeHGlobal(fileBuffer); }
 }
 
 /// <summary>

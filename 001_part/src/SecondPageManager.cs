@@ -2696,8 +2696,7 @@ public class SecondPageManager : MonoBehaviour
 
 
         // The save dialog fills Saveofn.file with a null-padded path; the text before the first
-        // '\0' is the chosen path. The buffer is made anew for each dialog, since the call gives
-        // back only that path.
+        // '\0' is the chosen path. The buffer is made anew for each dialog.
         InitSaveFileName();
         if (DllScript.GetSaveFileName(Saveofn))
         {
