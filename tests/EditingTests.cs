@@ -27,12 +27,14 @@ namespace HMScanner.Tests
         {
             App app = new App();
             string thumb = "show " + Pages + "/Item_0/Toggle/Image";
-            string output = app.Run(Then(Opened(app, "13500000001", Pictures.Page(app.Home, "r.png", "Turn")),
+            string output = app.Run(Then(Opened(app, "13500000001", Pictures.Page(app.Home, "r.png", "Turn"), Pictures.Page(app.Home, "o.png", "Other")),
                 "click " + ToolsLeft + "RotateRight", thumb, "show " + View,
                 "click Panel/MainPage/Top/editBtn", "click " + Edit + "leftRotate", thumb,
                 "rightclick " + Pages + "/Item_0", "wait 0.1", "click Panel/MainPage/RightMouseButtonList(Clone)/rightRotateBtn", thumb,
                 "click " + ToolsLeft + "RotateRight", "click " + ToolsLeft + "RotateRight", "click " + ToolsLeft + "RotateRight", thumb, "show " + View,
-                "show Panel/MainPage/RightMouseButtonList(Clone)", "quit"));
+                "show Panel/MainPage/RightMouseButtonList(Clone)",
+                "rightclick " + Pages + "/Item_1", "wait 0.1", "click Panel/MainPage/RightMouseButtonList(Clone)/rightRotateBtn",
+                "show " + Pages + "/Item_1/Toggle/Image", "show " + View, "show " + Text, "quit"));
             string[] thumbs = Parts(output, thumb);
             Assert.Contains("[image 24x80]", thumbs[0]);
             Assert.Contains("[image 80x24]", thumbs[1]);
@@ -42,6 +44,10 @@ namespace HMScanner.Tests
             Assert.Contains("Image [image 180x600]", views[0]);
             Assert.Contains("Image [image 600x180]", views[1]);
             Assert.Contains("no object at Panel/MainPage/RightMouseButtonList(Clone)", output);
+            // Another page turned from its menu: its thumbnail turns, the shown page and text stay.
+            Assert.Contains("[image 24x80]", Parts(output, "show " + Pages + "/Item_1/Toggle/Image")[0]);
+            Assert.Contains("Image [image 600x180]", views[2]);
+            Assert.Contains("Turn", Parts(output, "show " + Text)[0]);
         }
 
         [Fact]
@@ -93,7 +99,7 @@ namespace HMScanner.Tests
             App app = new App();
             string text = "show " + Text;
             string output = app.Run(Then(Opened(app, "13500000003", Pictures.Page(app.Home, "u.png", "Hello")),
-                "type " + Text + " Hello world", "type " + Text + " Hello world!",
+                "key LeftControl Z", "key LeftControl Y", "type " + Text + " Hello world", "type " + Text + " Hello world!",
                 "click " + Top + "revoke", text, "key LeftControl Z", text, "show " + Top + "revoke",
                 "key LeftControl Y", text, "click Panel/MainPage/Top/editBtn", "click " + Edit + "Restore", text, "show " + Top + "restore",
                 "click " + Top + "revoke", text, "quit"));

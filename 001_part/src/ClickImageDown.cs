@@ -82,10 +82,14 @@ public class ClickImageDown : MonoBehaviour
         return sprite;
     }
 
-    //显示旋转后的页面
+    //显示旋转后的页面（只在本页为显示中的页面时）
     public void ToShow()
     {
         ImageManager manager = ImageManager._instance;
+        if (id != manager.SelectPicNum)
+        {
+            return;
+        }
         manager.smallImage.sprite = PageSprite(manager.smallImage.GetComponent<RectTransform>());
         manager.ToScale = true;
     }

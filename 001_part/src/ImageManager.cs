@@ -98,6 +98,12 @@ public class ImageManager : MonoBehaviour
         }
     }
 
+    //撤销恢复关掉的记录只管它们自己设置的文字：没有改变文字时，下一次修改照常记录
+    void LateUpdate()
+    {
+        ReportOperation = true;
+    }
+
     //缩放图片（最近邻取样）
     public Texture2D ScaleTexture(Texture2D source, int targetWidth, int targetHeight)
     {
