@@ -72,7 +72,7 @@ namespace HMScanner.Tests
         {
             App app = new App();
             string word = Path.Combine(app.Home, "all.docx");
-            string[] files = { Pictures.PageWithPicture(app.Home, "w.png", "Picture above", "Picture below"), Pictures.Page(app.Home, "t.png", "Plain text") };
+            string[] files = { Pictures.PageWithPicture(app.Home, "w.png", "Picture above", "Picture below"), Pictures.Page(app.Home, "t.png", "Plain text"), Pictures.Page(app.Home, "e.png", "End page") };
             DateTime written = DateTime.MinValue, afterCancel = DateTime.MaxValue;
             IEnumerable<string> Exporting()
             {
@@ -90,8 +90,7 @@ namespace HMScanner.Tests
             string output = app.Run(Then(opened, Exporting()));
             Assert.Equal(written, afterCancel);
             XWPFDocument doc = Word(word);
-            // The records are read in the order the file system lists them.
-            Assert.Equal(new[] { "Picture above", "Picture below", "Plain text" }, Lines(doc).OrderBy(l => l));
+            Assert.Equal(new[] { "Picture above", "Picture below", "Plain text", "End page" }, Lines(doc));
             XWPFParagraph picture = doc.Paragraphs.Single(p => p.Runs.Any(r => r.GetEmbeddedPictures().Count > 0));
             Assert.Equal(ParagraphAlignment.CENTER, picture.Alignment);
             Assert.True(picture.Runs.Single().GetEmbeddedPictures().Single().Width <= 4930000);

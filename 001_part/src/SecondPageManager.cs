@@ -2461,6 +2461,8 @@ public class SecondPageManager : MonoBehaviour
 
         DirectoryInfo directoryInfo = new DirectoryInfo(Application.persistentDataPath + "/PutOut");
         FileInfo[] files = directoryInfo.GetFiles();
+        //按页面顺序：Item<n>.txt 的 n
+        System.Array.Sort(files, (a, b) => int.Parse(Path.GetFileNameWithoutExtension(a.Name).Substring(4)).CompareTo(int.Parse(Path.GetFileNameWithoutExtension(b.Name).Substring(4))));
         for (int i = 0; i < files.Length; i++)
         {
             WWW www = new WWW(files[i].FullName);
