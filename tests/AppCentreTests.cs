@@ -67,16 +67,16 @@ namespace HMScanner.Tests
             string panel = "Panel/feedbackPanel/bg/";
             string output = app.Run(SignedIn(app, "13700000003", "click Panel/MainPage/Top/helpBtn", "click " + Help + "FeedBack",
                 "click " + panel + "Submit", "show Panel/SuccessToast", "wait 1.1",
-                "type " + panel + "InputAdvice 很好用", "type " + panel + "EmailAddress bad", "show " + panel + "InputAdvice/count",
+                "type " + panel + "InputAdvice A & B = C", "type " + panel + "EmailAddress bad", "show " + panel + "InputAdvice/count",
                 "click " + panel + "Submit", "show Panel/SuccessToast", "wait 1.1",
                 "type " + panel + "EmailAddress user@example.com", "click " + panel + "Submit", "wait 0.5",
                 "show Panel/SuccessToast", "show Panel/feedbackPanel", "quit"));
             Assert.Contains("请输入反馈内容！", output);
-            Assert.Contains("count \"3/200\"", output);
+            Assert.Contains("count \"9/200\"", output);
             Assert.Contains("请检查邮箱格式是否正确！", output);
             Assert.Contains("您的反馈已经发送成功！", output);
             Assert.Contains("Panel/feedbackPanel (not shown)", output);
-            Assert.Contains(App.Service.Feedback, f => f.Contains("很好用\n来自user@example.com"));
+            Assert.Contains(App.Service.Feedback, f => f.EndsWith(" A & B = C\n来自user@example.com"));
         }
 
         [Fact]
@@ -86,7 +86,11 @@ namespace HMScanner.Tests
             string updateFolder = Path.Combine(app.Home, "update");
             Directory.CreateDirectory(updateFolder);
             File.WriteAllText(Path.Combine(updateFolder, "update-note-" + Guid.NewGuid().ToString("N") + ".txt"), "1.3.0");
-            string unpacked = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Directory.GetFiles(updateFolder)[0].Substring(updateFolder.Length + 1));
+            // The program's folder is the one the launcher starts it from; its BaseDirectory is another.
+            string programFolder = Path.Combine(app.Home, "program");
+            Directory.CreateDirectory(programFolder);
+            string testFolder = Environment.CurrentDirectory;
+            string unpacked = Path.Combine(programFolder, Directory.GetFiles(updateFolder)[0].Substring(updateFolder.Length + 1));
             string output = app.Run(SignedIn(app, "13700000004", "click Panel/MainPage/Top/helpBtn", "click " + Help + "Update", "wait 0.5", "show Panel/SuccessToast", "quit"));
             Assert.Contains("已是最新版本！", output);
             App.Service.Version = "1.3.0";
@@ -100,6 +104,7 @@ namespace HMScanner.Tests
                 output = app.Run("wait 0.5", "show Panel/updatePanel", "quit");
                 Assert.Contains("Panel/updatePanel (not shown)", output);
                 CommonData.MUSTUPDATE = true;
+                Environment.CurrentDirectory = programFolder;
                 output = app.Run("wait 0.5", "click Panel/MainPage/Top/helpBtn", "click " + Help + "Update", "wait 0.5",
                     "show Panel/updatePanel", "click Panel/updatePanel/update/update", "wait 1", "quit");
                 Assert.Contains("versionText \"当前版本不支持识别功能 , 请立即更新\"", output);
@@ -111,7 +116,7 @@ namespace HMScanner.Tests
             {
                 App.Service.Version = CommonData.Version;
                 CommonData.MUSTUPDATE = false;
-                File.Delete(unpacked);
+                Environment.CurrentDirectory = testFolder;
             }
         }
 

@@ -23,7 +23,7 @@ public class UpdateManager : MonoBehaviour
     }
 
     /// <summary>
-    /// 下载 url 处的 zip，解压到程序所在目录（覆盖旧文件），成功后把 nowVersion 存为 oldVersion。
+    /// 下载 url 处的 zip，解压到程序所在目录（启动器启动它时的工作目录，覆盖旧文件），成功后把 nowVersion 存为 oldVersion。
     /// </summary>
     public IEnumerator UpdateVersion(string url)
     {
@@ -42,7 +42,7 @@ public class UpdateManager : MonoBehaviour
                 ZipEntry entry;
                 while ((entry = zip.GetNextEntry()) != null)
                 {
-                    string target = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, entry.Name);
+                    string target = Path.Combine(Environment.CurrentDirectory, entry.Name);
                     if (entry.IsDirectory)
                     {
                         Directory.CreateDirectory(target);

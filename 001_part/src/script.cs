@@ -341,9 +341,8 @@ public class LoadManager : MonoBehaviour
         {
             Dictionary<string, string> headers = new Dictionary<string, string>();
             headers.Add("X-Token", token);
-            // msg is joined into the form body without URL encoding, so '&' or '=' in the user's
-            // text would split the fields.
-            string data = "version=" + version + "&app_key=" + CommonData.app_key.Replace("44", "4") + "&msg=" + msg + "&platform=PC";
+            // msg is URL-encoded as a form value, so '&' or '=' in the user's text stay in it.
+            string data = "version=" + version + "&app_key=" + CommonData.app_key.Replace("44", "4") + "&msg=" + Uri.EscapeDataString(msg) + "&platform=PC";
             byte[] postData = Encoding.UTF8.GetBytes(data);
             WWW www = new WWW(CommonData.URL + "v1/app/appcenter/user/feedback/", postData, headers);
             yield return www;
