@@ -15,4 +15,5 @@ service=$!
 trap 'kill $service 2>/dev/null' EXIT
 sleep 1
 mono HMScanner1.2.0.exe
-while pgrep -f 'HMScanner\.exe' >/dev/null; do sleep 0.5; done
+# The program the launcher started here: "<this folder>\HMScanner.exe" in its command line.
+while pgrep -f " $PWD\\\\HMScanner\\.exe" >/dev/null; do sleep 0.5; done

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using HMScannerServer;
 using Xunit;
 
 namespace HMScanner.Tests
@@ -43,11 +44,17 @@ namespace HMScanner.Tests
             Assert.Equal(2, output.Split(new[] { "验证码错误！" }, System.StringSplitOptions.None).Length - 1);
             Assert.Contains("Panel/MainPage/loginPanel (not shown)", output);
 
-            // The stored token signs the user in at the next start; the exit button signs out.
+            // The stored token signs the user in at the next start, also with the service stand-in
+            // restarted as ./start.sh does (it keeps its accounts in its file); the exit button signs out.
+            Server old = App.Service;
+            old.Stop();
+            App.Service = new Server { Port = old.Port, MiniAppFolder = old.MiniAppFolder, AccountsFile = old.AccountsFile };
+            App.Service.Start();
             output = app.Run("show Panel/MainPage/loginPanel", "show Panel/MainPage/count", "click Panel/MainPage/count/phoneBtn",
                 "click Panel/phoneList/top/exitBtn", "show Panel/MainPage/loginPanel/bg/phoneNum", "quit");
             Assert.Contains("Panel/MainPage/loginPanel (not shown)", output);
             Assert.Contains("phoneBtn [button] \"账号：13800000001\"", output);
+            Assert.Contains("TotalUseCount:2", output);
             Assert.Contains("phoneNum [input \"\"]", output);
             output = app.Run("show Panel/MainPage/loginPanel/bg/phoneNum", "quit");
             Assert.Contains("phoneNum [input \"\"]", output);

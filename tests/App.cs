@@ -16,7 +16,7 @@ namespace HMScanner.Tests
     /// typed commands would, against the web service stand-in on a free local port.</summary>
     public class App
     {
-        public static readonly Server Service = StartService();
+        public static Server Service = StartService();
         public readonly string Home = Path.Combine(Path.GetTempPath(), "hmscanner-test-" + Guid.NewGuid().ToString("N"));
         /// <summary>The dialogs' answers for the next run, in order.</summary>
         public readonly List<string> DialogAnswers = new List<string>();
@@ -28,7 +28,7 @@ namespace HMScanner.Tests
             probe.Start();
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
-            Server server = new Server { Port = port, MiniAppFolder = Path.Combine(Path.GetTempPath(), "hmscanner-miniapp-" + port) };
+            Server server = new Server { Port = port, MiniAppFolder = Path.Combine(Path.GetTempPath(), "hmscanner-miniapp-" + port), AccountsFile = Path.Combine(Path.GetTempPath(), "hmscanner-accounts-" + Guid.NewGuid().ToString("N") + ".json") };
             server.Start();
             return server;
         }

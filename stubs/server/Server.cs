@@ -1,5 +1,6 @@
 // Stand-in for the recognition web service the program calls (CommonData.URL points at it):
-// a small working replacement serving on 127.0.0.1 from its own state in memory.
+// a small working replacement serving on 127.0.0.1 from its own state in memory; the accounts
+// and tokens are also kept in one file in its own folder (AccountsFile), read at its start.
 // - accounts: SMS codes (printed on this console: the SMS stand-in), login with invite codes,
 //   tokens, use counts, invited users;
 // - app centre: latest version (a setting) with a zip of the update folder, usage events,
@@ -39,6 +40,12 @@ namespace HMScannerServer
             public int MathpixLeft;
         }
 
+        class Accounts
+        {
+            public Dictionary<string, User> Users;
+            public Dictionary<string, string> Tokens;
+        }
+
         readonly HttpListener listener = new HttpListener();
         readonly object gate = new object();
         readonly Dictionary<string, string> codes = new Dictionary<string, string>();
@@ -56,6 +63,7 @@ namespace HMScannerServer
         public string UpdateFolder = "update";
         public string MiniAppFolder = "miniapp";
         public int MathpixCount = 10;
+        public string AccountsFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "accounts.json");
 
         public string Base { get { return "http://127.0.0.1:" + Port + "/"; } }
 
@@ -82,6 +90,12 @@ namespace HMScannerServer
 
         public void Start()
         {
+            if (File.Exists(AccountsFile))
+            {
+                Accounts saved = JsonMapper.ToObject<Accounts>(File.ReadAllText(AccountsFile));
+                foreach (KeyValuePair<string, User> u in saved.Users) users[u.Key] = u.Value;
+                foreach (KeyValuePair<string, string> t in saved.Tokens) tokens[t.Key] = t.Value;
+            }
             listener.Prefixes.Add(Base);
             listener.Start();
             new Thread(() =>
@@ -97,6 +111,11 @@ namespace HMScannerServer
         }
 
         public void Stop() { listener.Close(); }
+
+        void SaveAccounts()
+        {
+            File.WriteAllText(AccountsFile, JsonMapper.ToJson(new Accounts { Users = users, Tokens = tokens }));
+        }
 
         void Serve(HttpListenerContext context)
         {
@@ -159,6 +178,7 @@ namespace HMScannerServer
                 {
                     case "v1/app/ucenter/user/add_use_count":
                         user.TotalUseCount++;
+                        SaveAccounts();
                         return Ok(new JsonData { ["TotalUseCount"] = user.TotalUseCount, ["Phone"] = user.Phone });
                     case "v1/app/ucenter/user/info":
                         return Ok(new JsonData { ["InviteCode"] = user.InviteCode, ["Phone"] = user.Phone });
@@ -182,6 +202,7 @@ namespace HMScannerServer
                     case "v1/app/aiscanner/img/ocr/mathpix":
                         if (user.MathpixLeft <= 0) return Answer(1, "精准识别次数不足", null);
                         user.MathpixLeft--;
+                        SaveAccounts();
                         return Ok(new JsonData { ["latex"] = Formula(Image(form["url"])), ["count"] = user.MathpixLeft });
                 }
             }
@@ -225,6 +246,7 @@ namespace HMScannerServer
             }
             string token = Guid.NewGuid().ToString("N");
             tokens[token] = phone;
+            SaveAccounts();
             return Ok(new JsonData { ["x-token"] = token });
         }
 
