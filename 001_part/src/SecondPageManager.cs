@@ -1974,9 +1974,8 @@ public class SecondPageManager : MonoBehaviour
         return index;
     }
     /// <summary>
-    /// Prepares the save-file dialog data before each dialog, owned by the window in the
-    /// foreground, with Word filters. The buffers are 1024 characters for the path and 64 for the
-    /// title.
+    /// Prepares the save-file dialog data once, owned by the window in the foreground at start,
+    /// with Word filters. The buffers are 1024 characters for the path and 64 for the title.
     /// </summary>
     private void InitSaveFileName()
     {
@@ -2698,8 +2697,7 @@ public class SecondPageManager : MonoBehaviour
 
 
         // The save dialog fills Saveofn.file with a null-padded path; the text before the first
-        // '\0' is the chosen path. The buffer is made anew for each dialog.
-        InitSaveFileName();
+        // '\0' is the chosen path.
         if (DllScript.GetSaveFileName(Saveofn))
         {
             string[] splitSave = { "\0" };
@@ -2904,7 +2902,6 @@ public class SecondPageManager : MonoBehaviour
                 }
             }
 
-            InitSaveFileName();
             if (DllScript.GetSaveFileName(Saveofn))
             {
                 string[] splitSave = { "\0" };
