@@ -50,7 +50,7 @@ namespace HMScanner.Tests
             old.Stop();
             App.Service = new Server { Port = old.Port, MiniAppFolder = old.MiniAppFolder, AccountsFile = old.AccountsFile };
             App.Service.Start();
-            output = app.Run("show Panel/MainPage/loginPanel", "show Panel/MainPage/count", "click Panel/MainPage/count/phoneBtn",
+            output = app.Run("wait 0.5", "show Panel/MainPage/loginPanel", "show Panel/MainPage/count", "click Panel/MainPage/count/phoneBtn",
                 "click Panel/phoneList/top/exitBtn", "show Panel/MainPage/loginPanel/bg/phoneNum", "quit");
             Assert.Contains("Panel/MainPage/loginPanel (not shown)", output);
             Assert.Contains("phoneBtn [button] \"账号：13800000001\"", output);
