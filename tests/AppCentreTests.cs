@@ -58,6 +58,12 @@ namespace HMScanner.Tests
             Assert.Contains(Path.GetFileName(image), grids[1]);
             Assert.DoesNotContain("file0", grids[2].Substring(0, grids[2].IndexOf("> ")));
             Assert.Empty(File.ReadAllText(Path.Combine(app.Home, phone + "_HISTORY.txt")).Trim());
+
+            // Synced again, then another account signs in: the history stays with the first one.
+            app.Run(RecognitionTests.Then(new[] { "wait 0.5", "click Panel/MainPage/Tools/loadImageFromWX", "wait 1.5",
+                "click Panel/MainPage/count/phoneBtn", "click Panel/phoneList/top/exitBtn" }, SignedIn(app, "13700000006", "wait 1", "quit")));
+            Assert.Contains(Path.GetFileName(image), File.ReadAllText(Path.Combine(app.Home, phone + "_HISTORY.txt")));
+            Assert.DoesNotContain(Path.GetFileName(image), File.ReadAllText(Path.Combine(app.Home, "13700000006_HISTORY.txt")));
         }
 
         [Fact]

@@ -53,17 +53,40 @@ namespace HMScanner.Tests
                 secondCaptureStarted = SecondPageManager._instance.ToFormulaRecognizeOutside;
                 foreach (string line in Lines(Drag(20, 65, 590, 130), "wait 2", "show " + Formula + "result",
                     "click " + Formula + "accurateBtn", "click Panel/MainPage/Top/toolBtn", "click " + ToolList + "Formula recognition",
-                    "click " + ToolList + "formulabg/InnerBtn", Drag(20, 65, 590, 130), "wait 2", "show " + Formula + "leftCount", "quit")) yield return line;
+                    "click " + ToolList + "formulabg/InnerBtn", Drag(20, 65, 590, 130), "wait 2", "show " + Formula + "leftCount")) yield return line;
+                // With the service gone the uploads fail: the formula and the page recognitions end as failed.
+                app.WaitFor("> show " + Formula + "leftCount\n");
+                App.Service.Stop();
+                foreach (string line in Lines("click Panel/MainPage/Top/toolBtn", "click " + ToolList + "Formula recognition",
+                    "click " + ToolList + "formulabg/InnerBtn", Drag(20, 65, 590, 130), "wait 1", "show " + Formula + "progressPanel",
+                    "show " + Formula + "accurateBtn", "click Panel/MainPage/Tools/Add", "wait 3", "show Panel/MainPage/BottomPanel", "quit")) yield return line;
             }
-            string output = app.Run(Then(Opened(app, "13300000001", Pictures.Page(app.Home, "f.png", "x + y = 2")), Capturing()));
+            IEnumerable<string> opened = Opened(app, "13300000001", Pictures.Page(app.Home, "f.png", "x + y = 2"));
+            app.DialogAnswers.Add(Pictures.Page(app.Home, "g.png", "Not uploaded"));
+            string output;
+            try
+            {
+                output = app.Run(Then(opened, Capturing()));
+            }
+            finally
+            {
+                HMScannerServer.Server old = App.Service;
+                App.Service = new HMScannerServer.Server { Port = old.Port, MiniAppFolder = old.MiniAppFolder, AccountsFile = old.AccountsFile };
+                App.Service.Start();
+            }
             Assert.Contains("bg\n    Image [image 1x1]", output.Substring(output.IndexOf("> show Panel/CapturePanel/TutorialPanel")));
             Assert.Equal(2, output.Split(new[] { "内部 OCR公式识别" }, StringSplitOptions.None).Length - 1);
-            Assert.Contains(Formula + "progressPanel (not shown)", output);
+            string failed = output.Substring(output.LastIndexOf("> show " + Formula + "progressPanel"));
+            Assert.Contains(Formula + "progressPanel (not shown)", output.Substring(0, output.Length - failed.Length));
             Assert.False(secondCaptureStarted);
             string result = output.Substring(output.IndexOf("> show " + Formula + "result"));
             Assert.Matches(@"formula ""[^""]*\+ ?y ?= ?2""", result);
             Assert.Matches(@"latex1 ""\$[^""]*\+ ?y ?= ?2\$""", result);
             Assert.Contains("leftCount \"*精准识别剩余次数：9\"", output);
+            Assert.Contains(Formula + "progressPanel (not shown)", failed);
+            Assert.Contains("accurateBtn [button]\n", failed);
+            Assert.Contains("OCRWrong", failed);
+            Assert.DoesNotContain("Slider", failed);
         }
 
         [Fact]

@@ -72,10 +72,16 @@ namespace HMScanner.Tests
         {
             App app = new App();
             string word = Path.Combine(app.Home, "all.docx");
-            string[] files = { Pictures.PageWithPicture(app.Home, "w.png", "Picture above", "Picture below"), Pictures.Page(app.Home, "t.png", "Plain text"), Pictures.Page(app.Home, "e.png", "End page") };
+            string[] files = { Pictures.PageWithPicture(app.Home, "w.png", "Picture above", "Picture below", 1400), Pictures.Page(app.Home, "t.png", "Plain text"), Pictures.Page(app.Home, "e.png", "End page") };
             DateTime written = DateTime.MinValue, afterCancel = DateTime.MaxValue;
             IEnumerable<string> Exporting()
             {
+                // A page added while recognition is paused, its text typed in: its record has no block types.
+                yield return "click Panel/MainPage/Tools/Add";
+                yield return "click Panel/MainPage/BottomPanel/Slider/stop";
+                yield return "wait 0.2";
+                yield return "click " + Pages + "/Item_3/Toggle";
+                yield return "type " + Text + " Typed words";
                 foreach (string line in Export(app, "all")) yield return line;
                 written = File.GetLastWriteTimeUtc(word);
                 System.Threading.Thread.Sleep(1000);
@@ -86,14 +92,18 @@ namespace HMScanner.Tests
                 yield return "quit";
             }
             IEnumerable<string> opened = Opened(app, "13400000002", files);
-            app.DialogAnswers.AddRange(new[] { word, word, "2", word, "ok" });
+            app.DialogAnswers.AddRange(new[] { Pictures.Page(app.Home, "p.png", "Paused page"), word, word, "2", word, "ok" });
             string output = app.Run(Then(opened, Exporting()));
             Assert.Equal(written, afterCancel);
             XWPFDocument doc = Word(word);
-            Assert.Equal(new[] { "Picture above", "Picture below", "Plain text", "End page" }, Lines(doc));
+            Assert.Equal(new[] { "Picture above", "Picture below", "Plain text", "End page", "Typed words" }, Lines(doc));
             XWPFParagraph picture = doc.Paragraphs.Single(p => p.Runs.Any(r => r.GetEmbeddedPictures().Count > 0));
             Assert.Equal(ParagraphAlignment.CENTER, picture.Alignment);
-            Assert.True(picture.Runs.Single().GetEmbeddedPictures().Single().Width <= 4930000);
+            // The picture is wider than 986 pixels: it is scaled to that width with its proportions kept.
+            XWPFPicture embedded = picture.Runs.Single().GetEmbeddedPictures().Single();
+            Assert.Equal(4930000, embedded.Width);
+            using (System.Drawing.Image source = System.Drawing.Image.FromStream(new MemoryStream(embedded.GetPictureData().Data)))
+                Assert.InRange((double)embedded.Height / embedded.Width, 0.99 * source.Height / source.Width, 1.01 * source.Height / source.Width);
             XWPFRun text = doc.Paragraphs.First(p => p.Text == "Plain text").Runs[0];
             Assert.Equal("宋体", text.FontFamily);
             Assert.Equal(9, text.FontSize);

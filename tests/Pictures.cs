@@ -25,19 +25,20 @@ namespace HMScanner.Tests
             return path;
         }
 
-        /// <summary>A page with a line of text, a picture (a coloured block), and a line below it.</summary>
-        public static string PageWithPicture(string folder, string name, string above, string below)
+        /// <summary>A page with a line of text, a picture (a coloured block, 300 pixels narrower than
+        /// the page), and a line below it.</summary>
+        public static string PageWithPicture(string folder, string name, string above, string below, int width = 800)
         {
             string path = Path.Combine(folder, name);
-            using (Bitmap bmp = new Bitmap(800, 900))
+            using (Bitmap bmp = new Bitmap(width, 900))
             using (Graphics g = Graphics.FromImage(bmp))
             using (Font font = new Font(FontFamily.GenericSansSerif, 28))
-            using (System.Drawing.Drawing2D.LinearGradientBrush brush = new System.Drawing.Drawing2D.LinearGradientBrush(new Rectangle(150, 250, 500, 400), Color.OrangeRed, Color.DarkBlue, 45f))
+            using (System.Drawing.Drawing2D.LinearGradientBrush brush = new System.Drawing.Drawing2D.LinearGradientBrush(new Rectangle(150, 250, width - 300, 400), Color.OrangeRed, Color.DarkBlue, 45f))
             {
                 g.Clear(Color.White);
                 g.DrawString(above, font, Brushes.Black, 40, 80);
-                g.FillRectangle(brush, 150, 250, 500, 400);
-                for (int i = 0; i < 40; i++) g.FillEllipse(i % 2 == 0 ? Brushes.Yellow : Brushes.Green, 160 + (i * 37) % 460, 260 + (i * 53) % 360, 30, 20);
+                g.FillRectangle(brush, 150, 250, width - 300, 400);
+                for (int i = 0; i < 40; i++) g.FillEllipse(i % 2 == 0 ? Brushes.Yellow : Brushes.Green, 160 + (i * 37) % (width - 340), 260 + (i * 53) % 360, 30, 20);
                 g.DrawString(below, font, Brushes.Black, 40, 760);
                 bmp.Save(path, ImageFormat.Png);
             }

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace HMScanner.Tests
@@ -75,6 +77,13 @@ namespace HMScanner.Tests
             Assert.Contains("Report one", texts[3]);
             Assert.Contains("Report two", texts[4]);
             Assert.Contains("fileName \"report.pdf_1     一共 4 页\"", output);
+
+            // A second PDF added while the first one's pages are still made waits for them.
+            app.DialogAnswers.Add(Pictures.Pdf(app.Home, "one.pdf", "One a", "One b", "One c"));
+            app.DialogAnswers.Add(Pictures.Pdf(app.Home, "two.pdf", "Two a", "Two b"));
+            output = app.Run("wait 0.5", "click Panel/MainPage/Tools/Add", "click Panel/MainPage/Tools/Add", "wait 4", "show " + Pages, "quit");
+            Assert.Equal(new[] { "one.pdf_0", "one.pdf_1", "one.pdf_2", "two.pdf_0", "two.pdf_1" },
+                Regex.Matches(output, @"Label ""([^""]+)""").Cast<Match>().Select(m => m.Groups[1].Value));
         }
 
         [Fact]
@@ -83,10 +92,16 @@ namespace HMScanner.Tests
             App app = new App();
             app.DialogAnswers.Add(Pictures.Page(app.Home, "one.png", "First"));
             app.DialogAnswers.Add(Pictures.Page(app.Home, "two.png", "Second"));
+            foreach (string name in new[] { "three.png", "four.png", "five.png", "six.png" }) Pictures.Page(app.Home, name, name);
+            app.DialogAnswers.AddRange(new[] { Path.Combine(app.Home, "three.png"), app.Home + "|four.png|five.png", Path.Combine(app.Home, "six.png") });
             string slider = "Panel/MainPage/BottomPanel/Slider";
+            // Then, paused, every page is deleted while the next files load: those are dropped, a file added later still loads.
             string output = app.Run(Then(AccountTests.SignIn(app, "13600000002"), "click Panel/MainPage/Tools/Add",
                 "click Panel/MainPage/Tools/Add", "click " + slider + "/stop", "wait 2", "show " + slider, "show " + Pages,
-                "click " + slider + "/stop", "wait 6", "show " + Pages, "show " + slider, "quit"));
+                "click " + slider + "/stop", "wait 6", "show " + Pages, "show " + slider,
+                "click Panel/MainPage/Tools/Add", "click " + slider + "/stop", "wait 0.2", "rightclick " + Pages + "/Item_2", "wait 0.1",
+                "click Panel/MainPage/Tools/Add", "click Panel/MainPage/RightMouseButtonList(Clone)/deleteAllBtn",
+                "click Panel/MainPage/Tools/Add", "wait 1", "show " + Pages, "quit"));
             string paused = output.Substring(output.IndexOf("> show " + slider));
             Assert.Contains("Text \"0/2\"", paused);
             Assert.Contains("Text \"继续\"", paused);
@@ -95,6 +110,7 @@ namespace HMScanner.Tests
             Assert.Equal(3, pages[1].Split(new[] { "mark" }, StringSplitOptions.None).Length);
             Assert.DoesNotContain("mark", pages[2]);
             Assert.Contains(slider + " (not shown)", output);
+            Assert.Contains("Label \"six.png\"", pages[3]);
         }
 
         [Fact]

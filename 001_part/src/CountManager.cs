@@ -195,6 +195,12 @@ public class CountManager : MonoBehaviour {
         {
             user_phoneText.text = string.Empty;
             phoneList.SetActive(false);
+            //保存本账号的最近文件，下次登录时读回
+            PlayerPrefs.SetInt(userPhoneNum + "_fileHistoryCount", savefilePathForHistory.Count);
+            for (int i = 0; i < savefilePathForHistory.Count; i++)
+            {
+                PlayerPrefs.SetString(userPhoneNum + "_file" + i, savefilePathForHistory[i]);
+            }
             userPhoneNum = string.Empty;
             //清除token
             PlayerPrefs.SetString("token", string.Empty);
@@ -480,10 +486,12 @@ public class CountManager : MonoBehaviour {
                     CommonData.WriteIntoTxt("TotalUseCount:"+UseCount);
                     StartCoroutine(FirstPageManager._instance.GetVersion(true));
                     StartCoroutine(LoadManager._instance.GetMathpixCount(FormulaRecognize._instance.leftCountText, monthLastText));//获取公式识别次数
-                    // GetDataForHistory appends the stored paths to this list, so it is emptied
-                    // first to avoid duplicates.
+                    // GetDataForHistory and GetDataForWXHistory append what is stored for this
+                    // account to these lists, so they are emptied first: no duplicates, and
+                    // nothing of an account signed out before.
                     savefilePathForHistory.Clear();
                     GetDataForHistory();
+                    LoadManager._instance.WXHistories.Clear();
                     GetDataForWXHistory();
                 }
                 else
@@ -596,9 +604,9 @@ public class CountManager : MonoBehaviour {
         for (int i = LoadManager._instance.WXHistories.Count - 1; i >= 0; i--)
         {
             string path = LoadManager._instance.WXHistories[i];
-            // Each entry is expected as path, then the literal "time", then the timestamp. [0] is
-            // the path and [1] is the shown time.
-            string[] strSplit = path.Split(new string[] { "time" }, StringSplitOptions.RemoveEmptyEntries);
+            // Each entry is path, then the literal "time", then the timestamp. It is cut at the last
+            // "time", since the path may hold the word too: [0] is the path and [1] the shown time.
+            string[] strSplit = { path.Substring(0, path.LastIndexOf("time")), path.Substring(path.LastIndexOf("time") + 4) };
             GameObject item = Instantiate(wxHistoryPrefab, wx_historyFiles);
             item.name = "file" + i;
             item.GetComponent<OnClickWXHistoryBtn>().info = path;

@@ -257,10 +257,9 @@ public class FirstPageManager : MonoBehaviour
                     }
                     else
                     {
-                        // Versions are compared as integers with the dots removed, e.g. "1.2.3"
-                        // becomes 123. A version with another character would make int.Parse
-                        // throw.
-                        if(int.Parse(UpdateManager.oldversion.Replace(".",String.Empty))<int .Parse(UpdateManager.nowVersion.Replace(".",string.Empty)))
+                        // Versions are compared part by part, so 1.2.10 is older than 1.3.0. A
+                        // version that is not two to four numbers would make Version throw.
+                        if(new Version(UpdateManager.oldversion)<new Version(UpdateManager.nowVersion))
                         {
                             //当然应用版本小于，说明有新内容，点击立即更新
                             if (CommonData.MUSTUPDATE)
@@ -314,8 +313,7 @@ public class FirstPageManager : MonoBehaviour
                 UpdateManager.oldversion = PlayerPrefs.GetString("oldVersion",CommonData.Version);
                 UpdateManager.nowVersion = json["data"]["Version"].ToString();
                 //判断是否是最新的应用
-                if (int.Parse(UpdateManager.oldversion.Replace(".", String.Empty)) <
-                    int.Parse(UpdateManager.nowVersion.Replace(".", string.Empty)))
+                if (new Version(UpdateManager.oldversion) < new Version(UpdateManager.nowVersion))
                 {
                     //每次启动间隔7天更新一次提醒
                     string now = PlayerPrefs.GetString("showUpdatwPanel", String.Empty);
@@ -400,8 +398,8 @@ public class FirstPageManager : MonoBehaviour
                     // RemoveEmptyEntries drops the trailing nulls of the 1048576-char buffer.
                     string[] strs = new[] { "\0" };
                     string[] fileNames = Openofn.file.Split(strs, StringSplitOptions.RemoveEmptyEntries);
-                    //单个文件
-                    string pathStr = fileNames[0].Substring(fileNames[0].Length - 4);
+                    //单个文件（多选时 fileNames[0] 为文件夹，根目录如 C:\ 不足 4 个字符）
+                    string pathStr = fileNames[0].Substring(Math.Max(0, fileNames[0].Length - 4));
                     pathStr = pathStr.ToLower();
                     if (pathStr == ".jpg" || pathStr == "jpeg" || pathStr ==".png" || pathStr==".pdf")
                     {
@@ -546,8 +544,8 @@ public class FirstPageManager : MonoBehaviour
 
     private void LateUpdate()
     {
-        // loadNext lets only one file load at a time. It stays false until LoadImageOK or
-        // LoadPDFOK sets it back to true.
+        // loadNext lets only one file load at a time. It stays false until LoadImageOK, or
+        // PDFToImage after a PDF's last page, sets it back to true.
         if (loadNext&&selectFilePath.Count > 0)
         {
             loadNext = false;
@@ -643,10 +641,11 @@ public class FirstPageManager : MonoBehaviour
     //加载识别图片
     void LoadImageOK(byte[] strMsg, Texture2D texture,string filename)
     {
-        // If the slider is closed, the loaded image is dropped. This happens before loadNext is
-        // set again.
+        // If the slider is closed, the loaded image is dropped. loadNext is set again first, so
+        // the files queued after it still load.
         if (SecondPageManager._instance.slider.activeInHierarchy == false)
         {
+            loadNext = true;
             return;
         }
                 
@@ -805,12 +804,11 @@ public class FirstPageManager : MonoBehaviour
 
         SecondPageManager._instance.stopRecognizeFile = false;
         pdfIndex = 0;
-        // Pages render in the coroutine while loadNext is released at once, so further queued
-        // files may load while PDF pages are still being produced.
+        // Pages render in the coroutine, and loadNext is released there after the last page, so
+        // the next queued file does not load into the same document while pages are produced.
         StartCoroutine(PDFToImage()); //转换成图片
         
         www = null;
-        loadNext = true;
     }
 
     //PDF解析出图片后缓存
@@ -897,11 +895,12 @@ public class FirstPageManager : MonoBehaviour
             }
 
             // The document is released only after the last page, so a finished PDF cannot be
-            // rendered again.
+            // rendered again; then the next queued file may load.
             if (document != null && pdfIndex >= document.GetPageCount())
             {
                 document = null;
                 pdfIndex = 0;
+                loadNext = true;
             }
         }
     }

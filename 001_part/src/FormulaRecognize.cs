@@ -90,21 +90,26 @@ public class FormulaRecognize : MonoBehaviour
         StartCoroutine(Identify(url, "v1/app/aiscanner/img/ocr/mathpix", accurateBtn));
     }
 
+    //url 为 null 时上传失败：不再请求，只结束这次识别
     IEnumerator Identify(string url, string api, Button button)
     {
-        WWWForm form = new WWWForm();
-        form.AddField("url", url);
-        form.AddField("upload_time", upload_time);
-        Dictionary<string, string> headers = new Dictionary<string, string>();
-        headers.Add("X-Token", PlayerPrefs.GetString("token", string.Empty));
-        WWW www = new WWW(CommonData.URL + api, form.data, headers);
+        WWW www = null;
+        if (url != null)
+        {
+            WWWForm form = new WWWForm();
+            form.AddField("url", url);
+            form.AddField("upload_time", upload_time);
+            Dictionary<string, string> headers = new Dictionary<string, string>();
+            headers.Add("X-Token", PlayerPrefs.GetString("token", string.Empty));
+            www = new WWW(CommonData.URL + api, form.data, headers);
+        }
         yield return www;
         progressPanel.SetActive(false);
         mathProgressImage.SetActive(false);
         button.interactable = true;
-        if (www.error != null)
+        if (www == null || www.error != null)
         {
-            CommonData.WriteIntoTxt("公式识别失败" + www.error);
+            CommonData.WriteIntoTxt("公式识别失败" + (www == null ? "：上传失败" : www.error));
             yield break;
         }
         JsonData json = JsonMapper.ToObject(www.text);

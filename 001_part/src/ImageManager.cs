@@ -166,7 +166,7 @@ public class ImageManager : MonoBehaviour
     }
 
     /// <summary>
-    /// 上传完成后的页面识别（url 为上传后的地址）。
+    /// 上传完成后的页面识别（url 为上传后的地址；为 null 时上传失败）。
     /// </summary>
     public void To_OCRIdentify(string url)
     {
@@ -175,6 +175,12 @@ public class ImageManager : MonoBehaviour
 
     IEnumerator OCRIdentify(string url)
     {
+        if (url == null)
+        {
+            SecondPageManager._instance.OCRWrongPanel.SetActive(true);
+            IdentifyFinished();
+            yield break;
+        }
         string fileName = url.Substring(url.LastIndexOf('/') + 1);
         int index = uploading.FindIndex(p => p.Item1 == fileName);
         if (index < 0)

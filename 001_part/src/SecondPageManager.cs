@@ -594,8 +594,16 @@ public class SecondPageManager : MonoBehaviour
             if (InterceptKeys.GetQuickKeyDown == false)
             {
                 InterceptKeys.GetQuickKeyDown = true;
-                LayoutManager._instance.HideTaskBar();
-                ToFormulaRecognizeOutside = true;
+                //教程由窗口内公式识别打开时截取窗口内，否则截取桌面
+                if (ToFormulaRecognizeInside)
+                {
+                    CapturePanel.SetActive(true);
+                }
+                else
+                {
+                    LayoutManager._instance.HideTaskBar();
+                    ToFormulaRecognizeOutside = true;
+                }
                 CapturePanel.transform.parent.gameObject.SetActive(true);
             }
         });
@@ -905,7 +913,8 @@ public class SecondPageManager : MonoBehaviour
             findAll = true;
             string Find = InputFind.text;
             string textBox = ImageManager._instance.TextField.text;
-            if (textBox.Contains(Find))
+            //查找框为空时按未找到处理
+            if (Find != string.Empty && textBox.Contains(Find))
             {
                 textBox = textBox.Replace("<color=red>", string.Empty);
                 textBox = textBox.Replace("</color>", string.Empty);
@@ -925,7 +934,7 @@ public class SecondPageManager : MonoBehaviour
             findAll = false;
             string Find = InputFind.text;
             string textBoxOld = ImageManager._instance.TextField.text;
-            if (!textBoxOld.Contains(Find))
+            if (Find == string.Empty || !textBoxOld.Contains(Find))
             {
                 FindFinishToastText.text = "未找到指定文本";
                 ShowToast(FindFinishToast);
@@ -936,8 +945,7 @@ public class SecondPageManager : MonoBehaviour
                 textBoxOld = textBoxOld.Replace("</color>", string.Empty);
                 string textBoxNew = textBoxOld.Replace(Find, string.Empty);
                 // Counts occurrences from the length change after removing them all. For example,
-                // "abcab" without "ab" shrinks by 4, and 4/2 is 2 hits. An empty search string
-                // makes Find.Length zero here.
+                // "abcab" without "ab" shrinks by 4, and 4/2 is 2 hits.
                 int count = (textBoxOld.Length - textBoxNew.Length) / Find.Length;//字符串个数
                 UnityEngine.Debug.Log("一共有:" + count);
                 // After the last hit a toast is shown and the counter returns to 0, so the next
@@ -974,7 +982,7 @@ public class SecondPageManager : MonoBehaviour
                 string textBoxAll = ImageManager._instance.TextField.text;
                 textBoxAll = textBoxAll.Replace("<color=red>", string.Empty);
                 textBoxAll = textBoxAll.Replace("</color>", string.Empty);
-                string str = textBoxAll.Replace(Find, InputReplace.text);
+                string str = Find == string.Empty ? textBoxAll : textBoxAll.Replace(Find, InputReplace.text);
                 ImageManager._instance.TextField.text = str;
             }
             else
@@ -1346,11 +1354,12 @@ public class SecondPageManager : MonoBehaviour
     {
         OnRetractBtnDown();
         LoadManager._instance.AddBuryingPoint("Formula recognition");
-        // The formula tutorial appears once; its close button then starts the capture.
+        // The formula tutorial appears once; its close button then starts the in-window capture.
         toTutorial = PlayerPrefs.GetInt("hasTutorial", 0);
         if (toTutorial == 0)
         {
             PlayerPrefs.SetInt("hasTutorial", 1);
+            ToFormulaRecognizeInside = true;
             StartCoroutine(ToTutorial_formula());
         }
         else
@@ -1637,16 +1646,15 @@ public class SecondPageManager : MonoBehaviour
                 contentsWithLine += picPosWithContent[i] + "\n";
             }
             UnityEngine.Debug.Log("原文本：" + contentsWithLine);
-            // The separator is the literal text shown here, not the value of a variable.
-            // sameWordLength is therefore the number of times that exact literal appears in the
-            // lines up to this group.
-            string[] split2 = new string[] { "contentsWithLine[index]" };
-            string[] sameStr = contentsWithLine.Split(split2, System.StringSplitOptions.RemoveEmptyEntries);
+            // Splitting the lines up to this group on the group's text gives one part more than
+            // it occurs there; sameWordLength is how often it occurs before this group.
+            string[] split2 = new string[] { picPosWithContent[index] };
+            string[] sameStr = contentsWithLine.Split(split2, System.StringSplitOptions.None);
             for (int j = 0; j < sameStr.Length; j++)
             {
                 UnityEngine.Debug.Log(sameStr[j]);
             }
-            sameWordLength = sameStr.Length - 1;
+            sameWordLength = sameStr.Length - 2;
             UnityEngine.Debug.Log("相同文本个数:" + sameWordLength);
 
             string newStr = ImageManager._instance.TextField.text;
@@ -1715,9 +1723,9 @@ public class SecondPageManager : MonoBehaviour
             picPosWithNumArray[picPosWithNumArray.Length - 1] = picPosWithNumArray[picPosWithNumArray.Length - 1].Substring(0, picPosWithNumArray[picPosWithNumArray.Length - 1].Length - 1);
         }
 
-        // String.Replace changes every occurrence of the group text, not only the one at
-        // proofreadingIndex. The new text keeps the red tags until the next navigation strips
-        // them.
+        // The group text is taken from the field as OnProofreading marked it, red tags included,
+        // so String.Replace changes only the current group. The new text keeps the red tags until
+        // the next navigation strips them.
         ImageManager._instance.TextField.text = ImageManager._instance.TextField.text.Replace(picPosWithNumArray[proofreadingIndex], "<color=red>" + proofreadingInputField.text + "</color>");
 
     }
@@ -2300,9 +2308,9 @@ public class SecondPageManager : MonoBehaviour
                 {
                     // Each picture appends
                     // "SubTexture<row>,<width>,<height>,<byteCount>,<base64>". AllPutOut splits on
-                    // "SubTexture" and reads fields 0, 1, 2 and 4. Row comes from ImageManager's
-                    // unsorted PicRealIndex, while size and bytes come from the sorted arrays.
-                    str3 += "SubTexture" + ImageManager._instance.PicRealIndex[i] + "," + picTexture[i].width + "," + picTexture[i].height + "," + SubPicToSort[i].Length + "," + System.Convert.ToBase64String(SubPicToSort[i]);
+                    // "SubTexture" and reads fields 0, 1, 2 and 4. Row, size and bytes all come
+                    // from the arrays SortPic ordered.
+                    str3 += "SubTexture" + picRealIndex_Y[i] + "," + picTexture[i].width + "," + picTexture[i].height + "," + SubPicToSort[i].Length + "," + System.Convert.ToBase64String(SubPicToSort[i]);
 
                 }
                 byte[] newResultByte3 = System.Text.Encoding.Default.GetBytes(str3);
@@ -2471,9 +2479,9 @@ public class SecondPageManager : MonoBehaviour
                 string s = System.Text.Encoding.Default.GetString(www.bytes);
                 string[] contentSplit = { "textByte" };
                 // Part 0 is the block-type list and part 1 is the text plus any "SubTexture"
-                // chunks. RemoveEmptyEntries means an empty type list shifts the text into part 0.
-                string[] contentSplitContent = s.Split(contentSplit, System.StringSplitOptions.RemoveEmptyEntries);
-                if (contentSplitContent.Length > 0)
+                // chunks; either may be empty. A record with neither text nor pictures is skipped.
+                string[] contentSplitContent = s.Split(contentSplit, System.StringSplitOptions.None);
+                if (contentSplitContent[1].Length > 0)
                 {
                     List<string> allPutOutCount = new List<string>();
                     Dictionary<int, byte[]> allPutOutByte = new Dictionary<int, byte[]>();
@@ -2530,14 +2538,10 @@ public class SecondPageManager : MonoBehaviour
 
                             // Size is pixels x 5000 and capped at 4930000, which is 986 px. Wider
                             // pictures are scaled to the cap with the aspect ratio kept: a
-                            // 1972x400 picture becomes 4930000 by 400/4 x 5000 = 1000000. The
-                            // factor 493 used for scaleX gives the same ratio as 4930000/5000 only
-                            // when divided against 986-wide content, so the height here is half
-                            // the proportional value (for 1972x400: 400/(1972/493) = 100, not
-                            // 200).
+                            // 1972x400 picture becomes 4930000 by 400/(1972/986) x 5000 = 1000000.
                             if (subTextureWidth[0] * 5000 > 4930000)
                             {
-                                float scaleX = subTextureWidth[0] / 493.0f;
+                                float scaleX = subTextureWidth[0] / 986.0f;
                                 float newHeight = subTextureHeight[0] / scaleX;
                                 runFor.AddPicture(byte2stream(allPutOutByte[0]), (int)NPOI.XWPF.UserModel.PictureType.JPEG, "1.png", (int)4930000, (int)(newHeight * 5000));
                             }
@@ -2600,7 +2604,7 @@ public class SecondPageManager : MonoBehaviour
 
                                     if (subTextureWidth[picCount] * 5000 > 4930000)
                                     {
-                                        float scaleX = subTextureWidth[picCount] / 493.0f;
+                                        float scaleX = subTextureWidth[picCount] / 986.0f;
                                         float newHeight = subTextureHeight[picCount] / scaleX;
                                         runFor.AddPicture(byte2stream(allPutOutByte[picCount]), (int)NPOI.XWPF.UserModel.PictureType.JPEG, "1.png", (int)4930000, (int)(newHeight * 5000));
                                     }
@@ -2625,7 +2629,7 @@ public class SecondPageManager : MonoBehaviour
                                             {
                                                 if (subTextureWidth[picCount] * 5000 > 4930000)
                                                 {
-                                                    float scaleX = subTextureWidth[picCount] / 493.0f;
+                                                    float scaleX = subTextureWidth[picCount] / 986.0f;
                                                     float newHeight = subTextureHeight[picCount] / scaleX;
                                                     runFor.AddPicture(byte2stream(allPutOutByte[picCount]), (int)NPOI.XWPF.UserModel.PictureType.JPEG, "1.png", (int)4930000, (int)(newHeight * 5000));
                                                 }
@@ -2667,7 +2671,7 @@ public class SecondPageManager : MonoBehaviour
 
                         if (int.Parse(subInfo[1]) * 5000 > 4930000)
                         {
-                            float scaleX = int.Parse(subInfo[1]) / 493.0f;
+                            float scaleX = int.Parse(subInfo[1]) / 986.0f;
                             float newHeight = int.Parse(subInfo[2]) / scaleX;
                             runFor.AddPicture(byte2stream(bT), (int)NPOI.XWPF.UserModel.PictureType.JPEG, "1.png", (int)4930000, (int)(newHeight * 5000));
                         }
@@ -2792,7 +2796,7 @@ public class SecondPageManager : MonoBehaviour
                         if (ImageManager._instance.subTexture[0].width * 5000 > 4930000)
                         {
                             UnityEngine.Debug.LogError("太宽了");
-                            float scaleX = ImageManager._instance.subTexture[0].width / 493.0f;
+                            float scaleX = ImageManager._instance.subTexture[0].width / 986.0f;
                             float newHeight = ImageManager._instance.subTexture[0].height / scaleX;
                             runFor.AddPicture(byte2stream(ImageManager._instance.SubPic[0]), (int)NPOI.XWPF.UserModel.PictureType.JPEG, "1.png", (int)4930000, (int)(newHeight * 5000));
                         }
@@ -2851,7 +2855,7 @@ public class SecondPageManager : MonoBehaviour
 
                         if (picTexture[picCount].width * 5000 > 4930000)
                         {
-                            float scaleX = picTexture[picCount].width / 493.0f;
+                            float scaleX = picTexture[picCount].width / 986.0f;
                             float newHeight = picTexture[picCount].height / scaleX;
                             runFor.AddPicture(byte2stream(SubPicToSort[picCount]), (int)NPOI.XWPF.UserModel.PictureType.JPEG, "1.png", (int)4930000, (int)(newHeight * 5000));
                         }
@@ -2869,12 +2873,12 @@ public class SecondPageManager : MonoBehaviour
                             {
                                 picCount++;
                                 // Pictures sharing a row go into one run, the same grouping as in
-                                // AllPutOut.
-                                if (ImageManager._instance.PicRealIndex[picCount - 1] == ImageManager._instance.PicRealIndex[picCount])
+                                // AllPutOut, with the rows SortPic ordered with the pictures.
+                                if (picRealIndex_Y[picCount - 1] == picRealIndex_Y[picCount])
                                 {
                                     if (picTexture[picCount].width * 5000 > 4930000)
                                     {
-                                        float scaleX = picTexture[picCount].width / 493.0f;
+                                        float scaleX = picTexture[picCount].width / 986.0f;
                                         float newHeight = picTexture[picCount].height / scaleX;
                                         runFor.AddPicture(byte2stream(SubPicToSort[picCount]), (int)NPOI.XWPF.UserModel.PictureType.JPEG, "1.png", (int)4930000, (int)(newHeight * 5000));
                                     }

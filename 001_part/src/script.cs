@@ -128,8 +128,9 @@ public class LoadManager : MonoBehaviour
 
     /// <summary>
     /// Gets a server timestamp, then upload instructions for fileName, PUTs the bytes to each OSS
-    /// target, and calls fun with a host on success. item is not used. fun must not be null,
-    /// because its method name is read before any request is made.
+    /// target, and calls fun with a host on success, or with null once when nothing was uploaded.
+    /// item is not used. fun must not be null, because its method name is read before any request
+    /// is made.
     /// </summary>
     public IEnumerator UpLoadImage(byte[] bytes, ClickImageDown item, string fileName, ImageHandler fun)
     {
@@ -190,6 +191,7 @@ public class LoadManager : MonoBehaviour
         // hex>.png", which needs no escaping.
         WWW www = new WWW(CommonData.URL + "v1/app/appcenter/user/upload/upload_info?file_name=" + fileName, null, headers);
         yield return www;
+        bool uploaded = false;
         if (www.isDone && www.error == null)
         {
             JsonData data = JsonMapper.ToObject(www.text);
@@ -232,10 +234,11 @@ public class LoadManager : MonoBehaviour
                                     if (requestData != null)
                                     {
                                         // The OSS reply body is expected to be JSON with stat == 1
-                                        // from the upload callback; any other reply leaves fun
-                                        // uncalled.
+                                        // from the upload callback; any other reply counts as a
+                                        // failed upload.
                                         if (((int)requestData["stat"]) == 1)
                                         {
+                                            uploaded = true;
                                             if (fun.Method.Name == "To_OCRIdentify")
                                             {
                                                 Debug.Log("To_OCRIdentify");
@@ -257,11 +260,18 @@ public class LoadManager : MonoBehaviour
                                         }
                                     }
                                 }
+                                request.Dispose();
                             }
                         }
                     }
                 }
             }
+        }
+        // 上传失败（没有上传信息、上传出错或回复不是成功）：页面不再等待上传，回调得到 null，按识别失败结束
+        if (!uploaded)
+        {
+            ImageManager._instance.uploading.RemoveAll(p => p.Item1 == fileName);
+            fun(null);
         }
     }
 
