@@ -27,7 +27,7 @@ namespace HMScanner.Tests
         }
 
         [Fact]
-        public void LauncherStartsTheProgramFromTheWorkingDirectoryOnly()
+        public void LauncherStartsTheProgramBesideItFromAnyFolder()
         {
             string home = Path.Combine(Path.GetTempPath(), "hmscanner-launch-" + Guid.NewGuid().ToString("N"));
             using (Process launcher = Launch(AppDomain.CurrentDomain.BaseDirectory, home))
@@ -44,11 +44,12 @@ namespace HMScanner.Tests
             }
             using (Process elsewhere = Launch(Path.GetTempPath(), home))
             {
+                elsewhere.StandardInput.WriteLine("quit");
                 elsewhere.StandardInput.Close();
-                string error = elsewhere.StandardError.ReadToEnd();
+                string output = elsewhere.StandardOutput.ReadToEnd();
                 elsewhere.WaitForExit();
-                Assert.NotEqual(0, elsewhere.ExitCode);
-                Assert.Contains("Win32Exception", error);
+                Assert.Equal(0, elsewhere.ExitCode);
+                Assert.Contains("Player started, arguments: -popupwindow", output);
             }
         }
     }

@@ -9,9 +9,8 @@ namespace HMScanner1._2._0
         {
             try
             {
-                // Path is built from the working directory, not the launcher's own folder, so
-                // launching elsewhere fails.
-                System.Diagnostics.Process.Start(Environment.CurrentDirectory + @"\HMScanner.exe", " -popupwindow");
+                // HMScanner.exe stands beside the launcher, wherever it is started from.
+                System.Diagnostics.Process.Start(System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location) + @"\HMScanner.exe", " -popupwindow");
             }
             catch (Exception ex)
             {
