@@ -71,6 +71,7 @@ namespace HMScanner.Tests
             finally
             {
                 HMScannerServer.Server old = App.Service;
+                old.Stop();
                 App.Service = new HMScannerServer.Server { Port = old.Port, MiniAppFolder = old.MiniAppFolder, AccountsFile = old.AccountsFile };
                 App.Service.Start();
             }
