@@ -42,6 +42,8 @@ namespace HMScanner.Tests
                 Assert.Contains("Player started, arguments: -popupwindow", output);
                 Assert.Contains("phoneNum [input", output);
             }
+            string elsewhereLog = Path.Combine(Path.GetTempPath(), "C:");
+            if (Directory.Exists(elsewhereLog)) Directory.Delete(elsewhereLog, true);
             using (Process elsewhere = Launch(Path.GetTempPath(), home))
             {
                 elsewhere.StandardInput.WriteLine("quit");
@@ -51,6 +53,8 @@ namespace HMScanner.Tests
                 Assert.Equal(0, elsewhere.ExitCode);
                 Assert.Contains("Player started, arguments: -popupwindow", output);
             }
+            // The program ran in the launcher's folder: its log is there, not in the other folder.
+            Assert.False(Directory.Exists(elsewhereLog));
         }
     }
 }
