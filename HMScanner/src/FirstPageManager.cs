@@ -559,19 +559,17 @@ public class FirstPageManager : MonoBehaviour
             }
 
             string path = selectFilePath.Dequeue();
-
-                string path2 = path;
-                // The type comes from the last dot of the queued path. A path without a dot would
-                // make Substring throw.
-                string fileType = path2.Substring(path2.LastIndexOf(".")).ToLower();
-                if (fileType == ".jpg" || fileType == ".jpeg" || fileType == ".png")
-                {
-                    StartCoroutine(LoadManager._instance.LoadFile(www, path2, LoadImageOK));
-                }
-                else if(fileType == ".pdf")
-                {
-                    StartCoroutine(LoadManager._instance.LoadFile(www, path2, LoadPDFOK));
-                }
+            // The type comes from the last dot of the queued path. A path without a dot would
+            // make Substring throw.
+            string fileType = path.Substring(path.LastIndexOf(".")).ToLower();
+            if (fileType == ".jpg" || fileType == ".jpeg" || fileType == ".png")
+            {
+                StartCoroutine(LoadManager._instance.LoadFile(www, path, LoadImageOK));
+            }
+            else if(fileType == ".pdf")
+            {
+                StartCoroutine(LoadManager._instance.LoadFile(www, path, LoadPDFOK));
+            }
         }
         //加载完之后，待识别队列
         else if (ToIdentifyItem.Count > 0 && selectFilePath.Count<=0)
@@ -615,7 +613,7 @@ public class FirstPageManager : MonoBehaviour
                     // Progress is submitted over loaded, e.g. 3 of 8 gives 0.375. toIdentifyCount
                     // is at least hasIdentifyCount because every queued item was counted when it
                     // was loaded.
-                    float value = (float)hasIdentifyCount/(float)toIdentifyCount;
+                    float value = (float)hasIdentifyCount/toIdentifyCount;
                     SecondPageManager._instance.sliderValue.value = value;
                     SecondPageManager._instance.sliderValuePage.text = hasIdentifyCount+"/"+toIdentifyCount;
                     Transform trans = content.transform.Find(item + "/Toggle");
@@ -670,7 +668,7 @@ public class FirstPageManager : MonoBehaviour
             if (texture.width > 1000)
             {
                 float scale = (float) texture.width / 980;
-                tex = ImageManager._instance.ScaleTexture(texture, 980, (int) ((float) texture.height / scale));
+                tex = ImageManager._instance.ScaleTexture(texture, 980, (int) (texture.height / scale));
             }
             else
             {
@@ -682,7 +680,7 @@ public class FirstPageManager : MonoBehaviour
             if (texture.height > 1000)
             {
                 float scale = (float) texture.height / 980;
-                tex = ImageManager._instance.ScaleTexture(texture, (int) ((float) texture.width / scale), 980);
+                tex = ImageManager._instance.ScaleTexture(texture, (int) (texture.width / scale), 980);
             }
             else
             {
@@ -704,7 +702,7 @@ public class FirstPageManager : MonoBehaviour
         // size.
         if (tex.height > 113 || tex.width > 80)
         {
-            float div = (float) tex.height / (float) tex.width;
+            float div = (float) tex.height / tex.width;
             if (div > 1)
             {
                 leftImageItem.trans.sizeDelta = new Vector2(Mathf.Clamp(113f / div, 0f, 80f), 113f);

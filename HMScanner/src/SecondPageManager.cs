@@ -510,7 +510,7 @@ public class SecondPageManager : MonoBehaviour
             // Moves the thumbnail scrollbar toward the page. In the top half it aims one page
             // earlier and in the bottom half one page later, so the page stays in view. For
             // example, page 3 of 10 gives 1 - 2/10 = 0.8.
-            _instance.ImageItemBar.value = 1 - (int.Parse(pageInputField.text) < ((float)count / 2) ? int.Parse(pageInputField.text) - 1 : int.Parse(pageInputField.text) + 1) / count;
+            _instance.ImageItemBar.value = 1 - (int.Parse(pageInputField.text) < (count / 2) ? int.Parse(pageInputField.text) - 1 : int.Parse(pageInputField.text) + 1) / count;
 
             
         });
@@ -536,7 +536,7 @@ public class SecondPageManager : MonoBehaviour
             pageInputField.text = Mathf.Clamp(int.Parse(pageInputField.text) + 1, 1, content.childCount).ToString();
 
             float count = _instance.content.childCount;
-            _instance.ImageItemBar.value = 1 - (int.Parse(pageInputField.text) < ((float)count / 2) ? int.Parse(pageInputField.text) - 1 : int.Parse(pageInputField.text) + 1) / count;
+            _instance.ImageItemBar.value = 1 - (int.Parse(pageInputField.text) < (count / 2) ? int.Parse(pageInputField.text) - 1 : int.Parse(pageInputField.text) + 1) / count;
         });
 
         /**工具栏**/
@@ -1502,7 +1502,7 @@ public class SecondPageManager : MonoBehaviour
 
         // The remainder tells whether the last group is short. With 7 and 3 it is 1, so groups 0
         // and 1 take 3 rectangles each and group 2 takes the last one.
-        int temp = System.Convert.ToInt32(picPos.Count) % System.Convert.ToInt32(line);
+        int temp = picPos.Count % line;
         if (temp == 0)
         {
             for (int i = 0; i < picPosWithNumArray.Length; i++)
@@ -1599,7 +1599,7 @@ public class SecondPageManager : MonoBehaviour
         //拼文字
         string[] picPosWithContent = new string[Mathf.CeilToInt((float)content.Length / line)];
 
-        int temp2 = System.Convert.ToInt32(content.Length) % System.Convert.ToInt32(line);
+        int temp2 = content.Length % line;
         if (temp2 == 0)
         {
             for (int i = 0; i < picPosWithContent.Length; i++)
@@ -1638,8 +1638,6 @@ public class SecondPageManager : MonoBehaviour
             proofreadingInputField.text = picPosWithContent[index];
 
             int sameWordLength = 0;
-            char[] charSplit2 = { '\n' };
-            string[] sourceStrs = ImageManager._instance.TextField.text.Split(charSplit2, System.StringSplitOptions.RemoveEmptyEntries);
             string contentsWithLine = string.Empty;
             for (int i = 0; i < index + 1; i++)
             {
@@ -1690,10 +1688,9 @@ public class SecondPageManager : MonoBehaviour
     {
         string[] OCRResult = ImageManager._instance.TextField.text.Split(new char[] { '\n' }, System.StringSplitOptions.RemoveEmptyEntries);
 
-        char[] charSplit = { '\n' };
         string[] picPosWithNumArray = new string[Mathf.CeilToInt((float)OCRResult.Length / line)];
 
-        int temp = System.Convert.ToInt32(OCRResult.Length) % System.Convert.ToInt32(line);
+        int temp = OCRResult.Length % line;
         if (temp == 0)
         {
             for (int i = 0; i < picPosWithNumArray.Length; i++)
@@ -2067,7 +2064,7 @@ public class SecondPageManager : MonoBehaviour
             pageInputField.text = Mathf.Clamp(int.Parse(pageInputField.text) + 1, 1, content.childCount).ToString();
 
             float count = _instance.content.childCount;
-            _instance.ImageItemBar.value = 1 - (int.Parse(pageInputField.text) < ((float)count / 2) ? int.Parse(pageInputField.text) - 1 : int.Parse(pageInputField.text) + 1) / count;
+            _instance.ImageItemBar.value = 1 - (int.Parse(pageInputField.text) < (count / 2) ? int.Parse(pageInputField.text) - 1 : int.Parse(pageInputField.text) + 1) / count;
 
 
         }
@@ -2076,7 +2073,7 @@ public class SecondPageManager : MonoBehaviour
             pageInputField.text = Mathf.Clamp(int.Parse(pageInputField.text) - 1, 1, content.childCount).ToString();
 
             float count = _instance.content.childCount;
-            _instance.ImageItemBar.value = 1 - (int.Parse(pageInputField.text) < ((float)count / 2) ? int.Parse(pageInputField.text) - 1 : int.Parse(pageInputField.text) + 1) / count;
+            _instance.ImageItemBar.value = 1 - (int.Parse(pageInputField.text) < (count / 2) ? int.Parse(pageInputField.text) - 1 : int.Parse(pageInputField.text) + 1) / count;
         }
         // The Ctrl shortcuts check only the left Control key.
         if (Input.GetKey(KeyCode.LeftControl) && Input.GetKeyDown(KeyCode.S))
@@ -2543,11 +2540,11 @@ public class SecondPageManager : MonoBehaviour
                             {
                                 float scaleX = subTextureWidth[0] / 986.0f;
                                 float newHeight = subTextureHeight[0] / scaleX;
-                                runFor.AddPicture(byte2stream(allPutOutByte[0]), (int)NPOI.XWPF.UserModel.PictureType.JPEG, "1.png", (int)4930000, (int)(newHeight * 5000));
+                                runFor.AddPicture(byte2stream(allPutOutByte[0]), (int)NPOI.XWPF.UserModel.PictureType.JPEG, "1.png", 4930000, (int)(newHeight * 5000));
                             }
                             else
                             {
-                                runFor.AddPicture(byte2stream(allPutOutByte[0]), (int)NPOI.XWPF.UserModel.PictureType.JPEG, "1.png", (int)Mathf.Clamp(subTextureWidth[0] * 5000, 0, 4930000), (int)(subTextureHeight[0] * 5000));
+                                runFor.AddPicture(byte2stream(allPutOutByte[0]), (int)NPOI.XWPF.UserModel.PictureType.JPEG, "1.png", Mathf.Clamp(subTextureWidth[0] * 5000, 0, 4930000), subTextureHeight[0] * 5000);
                             }
                             for (int j = subTextureRealIndex[0]; j < textSplit.Length; j++)
                             {
@@ -2606,11 +2603,11 @@ public class SecondPageManager : MonoBehaviour
                                     {
                                         float scaleX = subTextureWidth[picCount] / 986.0f;
                                         float newHeight = subTextureHeight[picCount] / scaleX;
-                                        runFor.AddPicture(byte2stream(allPutOutByte[picCount]), (int)NPOI.XWPF.UserModel.PictureType.JPEG, "1.png", (int)4930000, (int)(newHeight * 5000));
+                                        runFor.AddPicture(byte2stream(allPutOutByte[picCount]), (int)NPOI.XWPF.UserModel.PictureType.JPEG, "1.png", 4930000, (int)(newHeight * 5000));
                                     }
                                     else
                                     {
-                                        runFor.AddPicture(byte2stream(allPutOutByte[picCount]), (int)NPOI.XWPF.UserModel.PictureType.JPEG, "1.png", (int)Mathf.Clamp(subTextureWidth[picCount] * 5000, 0, 4930000), (int)(subTextureHeight[picCount] * 5000));
+                                        runFor.AddPicture(byte2stream(allPutOutByte[picCount]), (int)NPOI.XWPF.UserModel.PictureType.JPEG, "1.png", Mathf.Clamp(subTextureWidth[picCount] * 5000, 0, 4930000), subTextureHeight[picCount] * 5000);
                                     }
 
                                     // Following "Pictures" blocks whose row equals the previous
@@ -2631,11 +2628,11 @@ public class SecondPageManager : MonoBehaviour
                                                 {
                                                     float scaleX = subTextureWidth[picCount] / 986.0f;
                                                     float newHeight = subTextureHeight[picCount] / scaleX;
-                                                    runFor.AddPicture(byte2stream(allPutOutByte[picCount]), (int)NPOI.XWPF.UserModel.PictureType.JPEG, "1.png", (int)4930000, (int)(newHeight * 5000));
+                                                    runFor.AddPicture(byte2stream(allPutOutByte[picCount]), (int)NPOI.XWPF.UserModel.PictureType.JPEG, "1.png", 4930000, (int)(newHeight * 5000));
                                                 }
                                                 else
                                                 {
-                                                    runFor.AddPicture(byte2stream(allPutOutByte[picCount]), (int)NPOI.XWPF.UserModel.PictureType.JPEG, "1.png", (int)Mathf.Clamp(subTextureWidth[picCount] * 5000, 0, 4930000), (int)(subTextureHeight[picCount] * 5000));
+                                                    runFor.AddPicture(byte2stream(allPutOutByte[picCount]), (int)NPOI.XWPF.UserModel.PictureType.JPEG, "1.png", Mathf.Clamp(subTextureWidth[picCount] * 5000, 0, 4930000), subTextureHeight[picCount] * 5000);
                                                 }
                                             }
                                             else
@@ -2673,11 +2670,11 @@ public class SecondPageManager : MonoBehaviour
                         {
                             float scaleX = int.Parse(subInfo[1]) / 986.0f;
                             float newHeight = int.Parse(subInfo[2]) / scaleX;
-                            runFor.AddPicture(byte2stream(bT), (int)NPOI.XWPF.UserModel.PictureType.JPEG, "1.png", (int)4930000, (int)(newHeight * 5000));
+                            runFor.AddPicture(byte2stream(bT), (int)NPOI.XWPF.UserModel.PictureType.JPEG, "1.png", 4930000, (int)(newHeight * 5000));
                         }
                         else
                         {
-                            runFor.AddPicture(byte2stream(bT), (int)NPOI.XWPF.UserModel.PictureType.JPEG, "1.png", (int)Mathf.Clamp(int.Parse(subInfo[1]) * 5000, 0, 4930000), (int)(int.Parse(subInfo[2]) * 5000));
+                            runFor.AddPicture(byte2stream(bT), (int)NPOI.XWPF.UserModel.PictureType.JPEG, "1.png", Mathf.Clamp(int.Parse(subInfo[1]) * 5000, 0, 4930000), int.Parse(subInfo[2]) * 5000);
                         }
                     }
                     else
@@ -2798,11 +2795,11 @@ public class SecondPageManager : MonoBehaviour
                             UnityEngine.Debug.LogError("太宽了");
                             float scaleX = ImageManager._instance.subTexture[0].width / 986.0f;
                             float newHeight = ImageManager._instance.subTexture[0].height / scaleX;
-                            runFor.AddPicture(byte2stream(ImageManager._instance.SubPic[0]), (int)NPOI.XWPF.UserModel.PictureType.JPEG, "1.png", (int)4930000, (int)(newHeight * 5000));
+                            runFor.AddPicture(byte2stream(ImageManager._instance.SubPic[0]), (int)NPOI.XWPF.UserModel.PictureType.JPEG, "1.png", 4930000, (int)(newHeight * 5000));
                         }
                         else
                         {
-                            runFor.AddPicture(byte2stream(ImageManager._instance.SubPic[0]), (int)NPOI.XWPF.UserModel.PictureType.JPEG, "1.png", (int)Mathf.Clamp(ImageManager._instance.subTexture[0].width * 5000, 0, 4930000), (int)(ImageManager._instance.subTexture[0].height * 5000));
+                            runFor.AddPicture(byte2stream(ImageManager._instance.SubPic[0]), (int)NPOI.XWPF.UserModel.PictureType.JPEG, "1.png", Mathf.Clamp(ImageManager._instance.subTexture[0].width * 5000, 0, 4930000), ImageManager._instance.subTexture[0].height * 5000);
                         }
                     }
                 }
@@ -2857,11 +2854,11 @@ public class SecondPageManager : MonoBehaviour
                         {
                             float scaleX = picTexture[picCount].width / 986.0f;
                             float newHeight = picTexture[picCount].height / scaleX;
-                            runFor.AddPicture(byte2stream(SubPicToSort[picCount]), (int)NPOI.XWPF.UserModel.PictureType.JPEG, "1.png", (int)4930000, (int)(newHeight * 5000));
+                            runFor.AddPicture(byte2stream(SubPicToSort[picCount]), (int)NPOI.XWPF.UserModel.PictureType.JPEG, "1.png", 4930000, (int)(newHeight * 5000));
                         }
                         else
                         {
-                            runFor.AddPicture(byte2stream(SubPicToSort[picCount]), (int)NPOI.XWPF.UserModel.PictureType.JPEG, "1.png", (int)Mathf.Clamp(picTexture[picCount].width * 5000, 0, 4930000), (int)(picTexture[picCount].height * 5000));
+                            runFor.AddPicture(byte2stream(SubPicToSort[picCount]), (int)NPOI.XWPF.UserModel.PictureType.JPEG, "1.png", Mathf.Clamp(picTexture[picCount].width * 5000, 0, 4930000), picTexture[picCount].height * 5000);
                         }
 
 
@@ -2880,11 +2877,11 @@ public class SecondPageManager : MonoBehaviour
                                     {
                                         float scaleX = picTexture[picCount].width / 986.0f;
                                         float newHeight = picTexture[picCount].height / scaleX;
-                                        runFor.AddPicture(byte2stream(SubPicToSort[picCount]), (int)NPOI.XWPF.UserModel.PictureType.JPEG, "1.png", (int)4930000, (int)(newHeight * 5000));
+                                        runFor.AddPicture(byte2stream(SubPicToSort[picCount]), (int)NPOI.XWPF.UserModel.PictureType.JPEG, "1.png", 4930000, (int)(newHeight * 5000));
                                     }
                                     else
                                     {
-                                        runFor.AddPicture(byte2stream(SubPicToSort[picCount]), (int)NPOI.XWPF.UserModel.PictureType.JPEG, "1.png", (int)Mathf.Clamp(picTexture[picCount].width * 5000, 0, 4930000), (int)(picTexture[picCount].height * 5000));
+                                        runFor.AddPicture(byte2stream(SubPicToSort[picCount]), (int)NPOI.XWPF.UserModel.PictureType.JPEG, "1.png", Mathf.Clamp(picTexture[picCount].width * 5000, 0, 4930000), picTexture[picCount].height * 5000);
                                     }
                                 }
                                 else
