@@ -2521,17 +2521,17 @@ public class SecondPageManager : MonoBehaviour
                         {
                             for (int j = 0; j < subTextureRealIndex[0]; j++)
                             {
-                                NPOI.XWPF.UserModel.XWPFParagraph paragraph3 = doc.CreateParagraph();
-                                paragraph3.Alignment = NPOI.XWPF.UserModel.ParagraphAlignment.LEFT;
-                                NPOI.XWPF.UserModel.XWPFRun r1 = paragraph3.CreateRun();
-                                r1.FontFamily = "宋体"; //修改的字体
-                                r1.FontSize = 9; //修改大小字号
+                                NPOI.XWPF.UserModel.XWPFParagraph textParagraph = doc.CreateParagraph();
+                                textParagraph.Alignment = NPOI.XWPF.UserModel.ParagraphAlignment.LEFT;
+                                NPOI.XWPF.UserModel.XWPFRun textRun = textParagraph.CreateRun();
+                                textRun.FontFamily = "宋体"; //修改的字体
+                                textRun.FontSize = 9; //修改大小字号
                                 if (j < textSplit.Length && textSplit[j].Length != 0)
-                                    r1.SetText(textSplit[j]);
+                                    textRun.SetText(textSplit[j]);
                             }
-                            NPOI.XWPF.UserModel.XWPFParagraph paragraph48 = doc.CreateParagraph();
-                            paragraph48.Alignment = NPOI.XWPF.UserModel.ParagraphAlignment.CENTER;
-                            NPOI.XWPF.UserModel.XWPFRun runFor = paragraph48.CreateRun();
+                            NPOI.XWPF.UserModel.XWPFParagraph pictureParagraph = doc.CreateParagraph();
+                            pictureParagraph.Alignment = NPOI.XWPF.UserModel.ParagraphAlignment.CENTER;
+                            NPOI.XWPF.UserModel.XWPFRun pictureRun = pictureParagraph.CreateRun();
 
                             // Size is pixels x 5000 and capped at 4930000, which is 986 px. Wider
                             // pictures are scaled to the cap with the aspect ratio kept: a
@@ -2540,23 +2540,23 @@ public class SecondPageManager : MonoBehaviour
                             {
                                 float scaleX = subTextureWidth[0] / 986.0f;
                                 float newHeight = subTextureHeight[0] / scaleX;
-                                runFor.AddPicture(byte2stream(allPutOutByte[0]), (int)NPOI.XWPF.UserModel.PictureType.JPEG, "1.png", 4930000, (int)(newHeight * 5000));
+                                pictureRun.AddPicture(byte2stream(allPutOutByte[0]), (int)NPOI.XWPF.UserModel.PictureType.JPEG, "1.png", 4930000, (int)(newHeight * 5000));
                             }
                             else
                             {
-                                runFor.AddPicture(byte2stream(allPutOutByte[0]), (int)NPOI.XWPF.UserModel.PictureType.JPEG, "1.png", Mathf.Clamp(subTextureWidth[0] * 5000, 0, 4930000), subTextureHeight[0] * 5000);
+                                pictureRun.AddPicture(byte2stream(allPutOutByte[0]), (int)NPOI.XWPF.UserModel.PictureType.JPEG, "1.png", Mathf.Clamp(subTextureWidth[0] * 5000, 0, 4930000), subTextureHeight[0] * 5000);
                             }
                             for (int j = subTextureRealIndex[0]; j < textSplit.Length; j++)
                             {
-                                NPOI.XWPF.UserModel.XWPFParagraph paragraph3 = doc.CreateParagraph();
-                                paragraph3.Alignment = NPOI.XWPF.UserModel.ParagraphAlignment.LEFT;
-                                NPOI.XWPF.UserModel.XWPFRun r1 = paragraph3.CreateRun();
-                                r1.FontFamily = "宋体"; //修改的字体
-                                r1.FontSize = 9; //修改大小字号
+                                NPOI.XWPF.UserModel.XWPFParagraph textParagraph = doc.CreateParagraph();
+                                textParagraph.Alignment = NPOI.XWPF.UserModel.ParagraphAlignment.LEFT;
+                                NPOI.XWPF.UserModel.XWPFRun textRun = textParagraph.CreateRun();
+                                textRun.FontFamily = "宋体"; //修改的字体
+                                textRun.FontSize = 9; //修改大小字号
                                 if (j < textSplit.Length && textSplit[j].Length != 0)
                                 {
                                     UnityEngine.Debug.Log(textSplit[j]);
-                                    r1.SetText(textSplit[j]);
+                                    textRun.SetText(textSplit[j]);
                                 }
                             }
                         }
@@ -2574,19 +2574,19 @@ public class SecondPageManager : MonoBehaviour
                                 {
                                     charCount++;
                                     UnityEngine.Debug.Log("文字" + charCount);
-                                    NPOI.XWPF.UserModel.XWPFParagraph paragraph3 = doc.CreateParagraph();
-                                    paragraph3.Alignment = NPOI.XWPF.UserModel.ParagraphAlignment.LEFT;
-                                    NPOI.XWPF.UserModel.XWPFRun r1 = paragraph3.CreateRun();
-                                    r1.FontFamily = "宋体"; //修改的字体
-                                    r1.FontSize = 9; //修改大小字号
+                                    NPOI.XWPF.UserModel.XWPFParagraph textParagraph = doc.CreateParagraph();
+                                    textParagraph.Alignment = NPOI.XWPF.UserModel.ParagraphAlignment.LEFT;
+                                    NPOI.XWPF.UserModel.XWPFRun textRun = textParagraph.CreateRun();
+                                    textRun.FontFamily = "宋体"; //修改的字体
+                                    textRun.FontSize = 9; //修改大小字号
                                     if (charCount < textSplit.Length)
                                     {
                                         if (textSplit[charCount].Length != 0)
-                                            r1.SetText(textSplit[charCount]);
+                                            textRun.SetText(textSplit[charCount]);
                                     }
                                     else
                                     {
-                                        r1.SetText(string.Empty);
+                                        textRun.SetText(string.Empty);
                                     }
                                 }
                                 else
@@ -2595,19 +2595,19 @@ public class SecondPageManager : MonoBehaviour
 
 
                                     UnityEngine.Debug.Log("图片：：" + picCount);
-                                    NPOI.XWPF.UserModel.XWPFParagraph paragraph48 = doc.CreateParagraph();
-                                    paragraph48.Alignment = NPOI.XWPF.UserModel.ParagraphAlignment.CENTER;
-                                    NPOI.XWPF.UserModel.XWPFRun runFor = paragraph48.CreateRun();
+                                    NPOI.XWPF.UserModel.XWPFParagraph pictureParagraph = doc.CreateParagraph();
+                                    pictureParagraph.Alignment = NPOI.XWPF.UserModel.ParagraphAlignment.CENTER;
+                                    NPOI.XWPF.UserModel.XWPFRun pictureRun = pictureParagraph.CreateRun();
 
                                     if (subTextureWidth[picCount] * 5000 > 4930000)
                                     {
                                         float scaleX = subTextureWidth[picCount] / 986.0f;
                                         float newHeight = subTextureHeight[picCount] / scaleX;
-                                        runFor.AddPicture(byte2stream(allPutOutByte[picCount]), (int)NPOI.XWPF.UserModel.PictureType.JPEG, "1.png", 4930000, (int)(newHeight * 5000));
+                                        pictureRun.AddPicture(byte2stream(allPutOutByte[picCount]), (int)NPOI.XWPF.UserModel.PictureType.JPEG, "1.png", 4930000, (int)(newHeight * 5000));
                                     }
                                     else
                                     {
-                                        runFor.AddPicture(byte2stream(allPutOutByte[picCount]), (int)NPOI.XWPF.UserModel.PictureType.JPEG, "1.png", Mathf.Clamp(subTextureWidth[picCount] * 5000, 0, 4930000), subTextureHeight[picCount] * 5000);
+                                        pictureRun.AddPicture(byte2stream(allPutOutByte[picCount]), (int)NPOI.XWPF.UserModel.PictureType.JPEG, "1.png", Mathf.Clamp(subTextureWidth[picCount] * 5000, 0, 4930000), subTextureHeight[picCount] * 5000);
                                     }
 
                                     // Following "Pictures" blocks whose row equals the previous
@@ -2628,11 +2628,11 @@ public class SecondPageManager : MonoBehaviour
                                                 {
                                                     float scaleX = subTextureWidth[picCount] / 986.0f;
                                                     float newHeight = subTextureHeight[picCount] / scaleX;
-                                                    runFor.AddPicture(byte2stream(allPutOutByte[picCount]), (int)NPOI.XWPF.UserModel.PictureType.JPEG, "1.png", 4930000, (int)(newHeight * 5000));
+                                                    pictureRun.AddPicture(byte2stream(allPutOutByte[picCount]), (int)NPOI.XWPF.UserModel.PictureType.JPEG, "1.png", 4930000, (int)(newHeight * 5000));
                                                 }
                                                 else
                                                 {
-                                                    runFor.AddPicture(byte2stream(allPutOutByte[picCount]), (int)NPOI.XWPF.UserModel.PictureType.JPEG, "1.png", Mathf.Clamp(subTextureWidth[picCount] * 5000, 0, 4930000), subTextureHeight[picCount] * 5000);
+                                                    pictureRun.AddPicture(byte2stream(allPutOutByte[picCount]), (int)NPOI.XWPF.UserModel.PictureType.JPEG, "1.png", Mathf.Clamp(subTextureWidth[picCount] * 5000, 0, 4930000), subTextureHeight[picCount] * 5000);
                                                 }
                                             }
                                             else
@@ -2662,19 +2662,19 @@ public class SecondPageManager : MonoBehaviour
                         string[] subInfo = textSplit[0].Split(new char[] { ',' });
                         byte[] bT = System.Convert.FromBase64String(subInfo[4]);
 
-                        NPOI.XWPF.UserModel.XWPFParagraph paragraph48 = doc.CreateParagraph();
-                        paragraph48.Alignment = NPOI.XWPF.UserModel.ParagraphAlignment.CENTER;
-                        NPOI.XWPF.UserModel.XWPFRun runFor = paragraph48.CreateRun();
+                        NPOI.XWPF.UserModel.XWPFParagraph pictureParagraph = doc.CreateParagraph();
+                        pictureParagraph.Alignment = NPOI.XWPF.UserModel.ParagraphAlignment.CENTER;
+                        NPOI.XWPF.UserModel.XWPFRun pictureRun = pictureParagraph.CreateRun();
 
                         if (int.Parse(subInfo[1]) * 5000 > 4930000)
                         {
                             float scaleX = int.Parse(subInfo[1]) / 986.0f;
                             float newHeight = int.Parse(subInfo[2]) / scaleX;
-                            runFor.AddPicture(byte2stream(bT), (int)NPOI.XWPF.UserModel.PictureType.JPEG, "1.png", 4930000, (int)(newHeight * 5000));
+                            pictureRun.AddPicture(byte2stream(bT), (int)NPOI.XWPF.UserModel.PictureType.JPEG, "1.png", 4930000, (int)(newHeight * 5000));
                         }
                         else
                         {
-                            runFor.AddPicture(byte2stream(bT), (int)NPOI.XWPF.UserModel.PictureType.JPEG, "1.png", Mathf.Clamp(int.Parse(subInfo[1]) * 5000, 0, 4930000), int.Parse(subInfo[2]) * 5000);
+                            pictureRun.AddPicture(byte2stream(bT), (int)NPOI.XWPF.UserModel.PictureType.JPEG, "1.png", Mathf.Clamp(int.Parse(subInfo[1]) * 5000, 0, 4930000), int.Parse(subInfo[2]) * 5000);
                         }
                     }
                     else
@@ -2682,13 +2682,13 @@ public class SecondPageManager : MonoBehaviour
                         UnityEngine.Debug.Log("没图片有文字");
                         for (int j = 0; j < textSplit.Length; j++)
                         {
-                            NPOI.XWPF.UserModel.XWPFParagraph paragraph3 = doc.CreateParagraph();
-                            paragraph3.Alignment = NPOI.XWPF.UserModel.ParagraphAlignment.LEFT;
-                            NPOI.XWPF.UserModel.XWPFRun r1 = paragraph3.CreateRun();
-                            r1.FontFamily = "宋体"; //修改的字体
-                            r1.FontSize = 9; //修改大小字号
+                            NPOI.XWPF.UserModel.XWPFParagraph textParagraph = doc.CreateParagraph();
+                            textParagraph.Alignment = NPOI.XWPF.UserModel.ParagraphAlignment.LEFT;
+                            NPOI.XWPF.UserModel.XWPFRun textRun = textParagraph.CreateRun();
+                            textRun.FontFamily = "宋体"; //修改的字体
+                            textRun.FontSize = 9; //修改大小字号
                             if (j < textSplit.Length && textSplit[j].Length != 0)
-                                r1.SetText(textSplit[j]);
+                                textRun.SetText(textSplit[j]);
                         }
                     }
                 }
@@ -2756,13 +2756,13 @@ public class SecondPageManager : MonoBehaviour
             {
                 for (int j = 0; j < textSplit.Length; j++)
                 {
-                    NPOI.XWPF.UserModel.XWPFParagraph paragraph3 = doc.CreateParagraph();
-                    paragraph3.Alignment = NPOI.XWPF.UserModel.ParagraphAlignment.LEFT;
-                    NPOI.XWPF.UserModel.XWPFRun r1 = paragraph3.CreateRun();
-                    r1.FontFamily = "宋体"; //修改的字体
-                    r1.FontSize = 9; //修改大小字号
+                    NPOI.XWPF.UserModel.XWPFParagraph textParagraph = doc.CreateParagraph();
+                    textParagraph.Alignment = NPOI.XWPF.UserModel.ParagraphAlignment.LEFT;
+                    NPOI.XWPF.UserModel.XWPFRun textRun = textParagraph.CreateRun();
+                    textRun.FontFamily = "宋体"; //修改的字体
+                    textRun.FontSize = 9; //修改大小字号
                     if (j < textSplit.Length && textSplit[j].Length != 0)
-                        r1.SetText(textSplit[j]);
+                        textRun.SetText(textSplit[j]);
 
                 }
             }
@@ -2772,21 +2772,21 @@ public class SecondPageManager : MonoBehaviour
                 // before it go above and the rest go below.
                 for (int j = 0; j < ImageManager._instance.PicRealIndex[0]; j++)
                 {
-                    NPOI.XWPF.UserModel.XWPFParagraph paragraph3 = doc.CreateParagraph();
-                    paragraph3.Alignment = NPOI.XWPF.UserModel.ParagraphAlignment.LEFT;
-                    NPOI.XWPF.UserModel.XWPFRun r1 = paragraph3.CreateRun();
-                    r1.FontFamily = "宋体"; //修改的字体
-                    r1.FontSize = 9; //修改大小字号
+                    NPOI.XWPF.UserModel.XWPFParagraph textParagraph = doc.CreateParagraph();
+                    textParagraph.Alignment = NPOI.XWPF.UserModel.ParagraphAlignment.LEFT;
+                    NPOI.XWPF.UserModel.XWPFRun textRun = textParagraph.CreateRun();
+                    textRun.FontFamily = "宋体"; //修改的字体
+                    textRun.FontSize = 9; //修改大小字号
                     if (j < textSplit.Length && textSplit[j].Length != 0)
-                        r1.SetText(textSplit[j]);
+                        textRun.SetText(textSplit[j]);
                 }
 
 
                 if (ImageManager._instance.SubPic[0].Length > 0)
                 {
-                    NPOI.XWPF.UserModel.XWPFParagraph paragraph48 = doc.CreateParagraph();
-                    paragraph48.Alignment = NPOI.XWPF.UserModel.ParagraphAlignment.CENTER;
-                    NPOI.XWPF.UserModel.XWPFRun runFor = paragraph48.CreateRun();
+                    NPOI.XWPF.UserModel.XWPFParagraph pictureParagraph = doc.CreateParagraph();
+                    pictureParagraph.Alignment = NPOI.XWPF.UserModel.ParagraphAlignment.CENTER;
+                    NPOI.XWPF.UserModel.XWPFRun pictureRun = pictureParagraph.CreateRun();
 
                     if (ImageManager._instance.SubPic != null)
                     {
@@ -2795,11 +2795,11 @@ public class SecondPageManager : MonoBehaviour
                             UnityEngine.Debug.LogError("太宽了");
                             float scaleX = ImageManager._instance.subTexture[0].width / 986.0f;
                             float newHeight = ImageManager._instance.subTexture[0].height / scaleX;
-                            runFor.AddPicture(byte2stream(ImageManager._instance.SubPic[0]), (int)NPOI.XWPF.UserModel.PictureType.JPEG, "1.png", 4930000, (int)(newHeight * 5000));
+                            pictureRun.AddPicture(byte2stream(ImageManager._instance.SubPic[0]), (int)NPOI.XWPF.UserModel.PictureType.JPEG, "1.png", 4930000, (int)(newHeight * 5000));
                         }
                         else
                         {
-                            runFor.AddPicture(byte2stream(ImageManager._instance.SubPic[0]), (int)NPOI.XWPF.UserModel.PictureType.JPEG, "1.png", Mathf.Clamp(ImageManager._instance.subTexture[0].width * 5000, 0, 4930000), ImageManager._instance.subTexture[0].height * 5000);
+                            pictureRun.AddPicture(byte2stream(ImageManager._instance.SubPic[0]), (int)NPOI.XWPF.UserModel.PictureType.JPEG, "1.png", Mathf.Clamp(ImageManager._instance.subTexture[0].width * 5000, 0, 4930000), ImageManager._instance.subTexture[0].height * 5000);
                         }
                     }
                 }
@@ -2807,14 +2807,14 @@ public class SecondPageManager : MonoBehaviour
 
                 for (int j = ImageManager._instance.PicRealIndex[0]; j < textSplit.Length; j++)
                 {
-                    NPOI.XWPF.UserModel.XWPFParagraph paragraph3 = doc.CreateParagraph();
-                    paragraph3.Alignment = NPOI.XWPF.UserModel.ParagraphAlignment.LEFT;
-                    NPOI.XWPF.UserModel.XWPFRun r1 = paragraph3.CreateRun();
-                    r1.FontFamily = "宋体"; //修改的字体
-                    r1.FontSize = 9; //修改大小字号
+                    NPOI.XWPF.UserModel.XWPFParagraph textParagraph = doc.CreateParagraph();
+                    textParagraph.Alignment = NPOI.XWPF.UserModel.ParagraphAlignment.LEFT;
+                    NPOI.XWPF.UserModel.XWPFRun textRun = textParagraph.CreateRun();
+                    textRun.FontFamily = "宋体"; //修改的字体
+                    textRun.FontSize = 9; //修改大小字号
                     if (j < textSplit.Length && textSplit[j].Length != 0)
                     {
-                        r1.SetText(textSplit[j]);
+                        textRun.SetText(textSplit[j]);
                     }
                 }
             }
@@ -2827,38 +2827,38 @@ public class SecondPageManager : MonoBehaviour
                     if (ImageManager._instance.ImageDetail[j] != "Pictures")
                     {
                         charCount++;
-                        NPOI.XWPF.UserModel.XWPFParagraph paragraph3 = doc.CreateParagraph();
-                        paragraph3.Alignment = NPOI.XWPF.UserModel.ParagraphAlignment.LEFT;
-                        NPOI.XWPF.UserModel.XWPFRun r1 = paragraph3.CreateRun();
-                        r1.FontFamily = "宋体"; //修改的字体
-                        r1.FontSize = 9; //修改大小字号
+                        NPOI.XWPF.UserModel.XWPFParagraph textParagraph = doc.CreateParagraph();
+                        textParagraph.Alignment = NPOI.XWPF.UserModel.ParagraphAlignment.LEFT;
+                        NPOI.XWPF.UserModel.XWPFRun textRun = textParagraph.CreateRun();
+                        textRun.FontFamily = "宋体"; //修改的字体
+                        textRun.FontSize = 9; //修改大小字号
                         if (charCount < textSplit.Length)
                         {
                             if (textSplit[charCount].Length != 0)
-                                r1.SetText(textSplit[charCount]);
+                                textRun.SetText(textSplit[charCount]);
                         }
                         else
                         {
-                            r1.SetText(string.Empty);
+                            textRun.SetText(string.Empty);
                         }
                     }
                     else
                     {
                         picCount++;
-                        NPOI.XWPF.UserModel.XWPFParagraph paragraph48 = doc.CreateParagraph();
-                        paragraph48.Alignment = NPOI.XWPF.UserModel.ParagraphAlignment.CENTER;
-                        NPOI.XWPF.UserModel.XWPFRun runFor = paragraph48.CreateRun();
+                        NPOI.XWPF.UserModel.XWPFParagraph pictureParagraph = doc.CreateParagraph();
+                        pictureParagraph.Alignment = NPOI.XWPF.UserModel.ParagraphAlignment.CENTER;
+                        NPOI.XWPF.UserModel.XWPFRun pictureRun = pictureParagraph.CreateRun();
 
 
                         if (picTexture[picCount].width * 5000 > 4930000)
                         {
                             float scaleX = picTexture[picCount].width / 986.0f;
                             float newHeight = picTexture[picCount].height / scaleX;
-                            runFor.AddPicture(byte2stream(SubPicToSort[picCount]), (int)NPOI.XWPF.UserModel.PictureType.JPEG, "1.png", 4930000, (int)(newHeight * 5000));
+                            pictureRun.AddPicture(byte2stream(SubPicToSort[picCount]), (int)NPOI.XWPF.UserModel.PictureType.JPEG, "1.png", 4930000, (int)(newHeight * 5000));
                         }
                         else
                         {
-                            runFor.AddPicture(byte2stream(SubPicToSort[picCount]), (int)NPOI.XWPF.UserModel.PictureType.JPEG, "1.png", Mathf.Clamp(picTexture[picCount].width * 5000, 0, 4930000), picTexture[picCount].height * 5000);
+                            pictureRun.AddPicture(byte2stream(SubPicToSort[picCount]), (int)NPOI.XWPF.UserModel.PictureType.JPEG, "1.png", Mathf.Clamp(picTexture[picCount].width * 5000, 0, 4930000), picTexture[picCount].height * 5000);
                         }
 
 
@@ -2877,11 +2877,11 @@ public class SecondPageManager : MonoBehaviour
                                     {
                                         float scaleX = picTexture[picCount].width / 986.0f;
                                         float newHeight = picTexture[picCount].height / scaleX;
-                                        runFor.AddPicture(byte2stream(SubPicToSort[picCount]), (int)NPOI.XWPF.UserModel.PictureType.JPEG, "1.png", 4930000, (int)(newHeight * 5000));
+                                        pictureRun.AddPicture(byte2stream(SubPicToSort[picCount]), (int)NPOI.XWPF.UserModel.PictureType.JPEG, "1.png", 4930000, (int)(newHeight * 5000));
                                     }
                                     else
                                     {
-                                        runFor.AddPicture(byte2stream(SubPicToSort[picCount]), (int)NPOI.XWPF.UserModel.PictureType.JPEG, "1.png", Mathf.Clamp(picTexture[picCount].width * 5000, 0, 4930000), picTexture[picCount].height * 5000);
+                                        pictureRun.AddPicture(byte2stream(SubPicToSort[picCount]), (int)NPOI.XWPF.UserModel.PictureType.JPEG, "1.png", Mathf.Clamp(picTexture[picCount].width * 5000, 0, 4930000), picTexture[picCount].height * 5000);
                                     }
                                 }
                                 else
