@@ -987,14 +987,14 @@ public class SecondPageManager : MonoBehaviour
             }
             else
             {
-                string str2 = ImageManager._instance.TextField.text;
-                if (str2.Contains("<color=red>"))
+                string textBoxNext = ImageManager._instance.TextField.text;
+                if (textBoxNext.Contains("<color=red>"))
                 {
                     // Relies on the field still holding exactly one tagged hit placed at Nextindex
                     // by "find next". The removed span is the tag pair plus the search text.
-                    str2 = str2.Remove(Nextindex, ("<color=red>" + InputFind.text + "</color>").Length);
-                    str2 = str2.Insert(Nextindex, InputReplace.text);
-                    ImageManager._instance.TextField.text = str2;
+                    textBoxNext = textBoxNext.Remove(Nextindex, ("<color=red>" + InputFind.text + "</color>").Length);
+                    textBoxNext = textBoxNext.Insert(Nextindex, InputReplace.text);
+                    ImageManager._instance.TextField.text = textBoxNext;
                     // If the replacement no longer contains the search text, there is one hit
                     // fewer, so the counter steps back to stay on the next original hit.
                     if (!InputReplace.text.Contains(InputFind.text))
@@ -1502,8 +1502,8 @@ public class SecondPageManager : MonoBehaviour
 
         // The remainder tells whether the last group is short. With 7 and 3 it is 1, so groups 0
         // and 1 take 3 rectangles each and group 2 takes the last one.
-        int temp = picPos.Count % line;
-        if (temp == 0)
+        int picPosRemainder = picPos.Count % line;
+        if (picPosRemainder == 0)
         {
             for (int i = 0; i < picPosWithNumArray.Length; i++)
             {
@@ -1522,9 +1522,9 @@ public class SecondPageManager : MonoBehaviour
                     picPosWithNumArray[i] += picPos[i * line + l] + ",";
                 }
             }
-            // Fills the short final group from the tail of picPos: i runs temp..1, so it takes
-            // picPos[Count-temp] up to picPos[Count-1] in order.
-            for (int i = temp; i > 0; i--)
+            // Fills the short final group from the tail of picPos: i runs picPosRemainder..1, so it
+            // takes picPos[Count-picPosRemainder] up to picPos[Count-1] in order.
+            for (int i = picPosRemainder; i > 0; i--)
             {
                 picPosWithNumArray[picPosWithNumArray.Length - 1] += picPos[picPos.Count - i] + ",";
             }
@@ -1599,8 +1599,8 @@ public class SecondPageManager : MonoBehaviour
         //拼文字
         string[] picPosWithContent = new string[Mathf.CeilToInt((float)content.Length / line)];
 
-        int temp2 = content.Length % line;
-        if (temp2 == 0)
+        int contentRemainder = content.Length % line;
+        if (contentRemainder == 0)
         {
             for (int i = 0; i < picPosWithContent.Length; i++)
             {
@@ -1621,7 +1621,7 @@ public class SecondPageManager : MonoBehaviour
                 }
                 picPosWithContent[i] = picPosWithContent[i].Substring(0, picPosWithContent[i].Length - 1);
             }
-            for (int i = temp2; i > 0; i--)
+            for (int i = contentRemainder; i > 0; i--)
             {
                 picPosWithContent[picPosWithContent.Length - 1] += content[content.Length - i] + "\n";
             }
@@ -1646,8 +1646,8 @@ public class SecondPageManager : MonoBehaviour
             UnityEngine.Debug.Log("原文本：" + contentsWithLine);
             // Splitting the lines up to this group on the group's text gives one part more than
             // it occurs there; sameWordLength is how often it occurs before this group.
-            string[] split2 = new string[] { picPosWithContent[index] };
-            string[] sameStr = contentsWithLine.Split(split2, System.StringSplitOptions.None);
+            string[] groupSplit = new string[] { picPosWithContent[index] };
+            string[] sameStr = contentsWithLine.Split(groupSplit, System.StringSplitOptions.None);
             for (int j = 0; j < sameStr.Length; j++)
             {
                 UnityEngine.Debug.Log(sameStr[j]);
@@ -1668,9 +1668,9 @@ public class SecondPageManager : MonoBehaviour
 
             // Picks occurrence number sameWordLength of the group text, so that a repeated group
             // text maps to one particular hit.
-            int index2 = GetIndex(newStr, picPosWithContent[index], sameWordLength);
-            string newOCRResult = newStr.Remove(index2, picPosWithContent[index].Length);
-            newOCRResult = newOCRResult.Insert(index2, "<color=red>" + picPosWithContent[index] + "</color>");
+            int markIndex = GetIndex(newStr, picPosWithContent[index], sameWordLength);
+            string newOCRResult = newStr.Remove(markIndex, picPosWithContent[index].Length);
+            newOCRResult = newOCRResult.Insert(markIndex, "<color=red>" + picPosWithContent[index] + "</color>");
             ImageManager._instance.TextField.text = newOCRResult;
         }
         else
@@ -1688,42 +1688,42 @@ public class SecondPageManager : MonoBehaviour
     {
         string[] OCRResult = ImageManager._instance.TextField.text.Split(new char[] { '\n' }, System.StringSplitOptions.RemoveEmptyEntries);
 
-        string[] picPosWithNumArray = new string[Mathf.CeilToInt((float)OCRResult.Length / line)];
+        string[] picPosWithContent = new string[Mathf.CeilToInt((float)OCRResult.Length / line)];
 
-        int temp = OCRResult.Length % line;
-        if (temp == 0)
+        int contentRemainder = OCRResult.Length % line;
+        if (contentRemainder == 0)
         {
-            for (int i = 0; i < picPosWithNumArray.Length; i++)
+            for (int i = 0; i < picPosWithContent.Length; i++)
             {
                 for (int l = 0; l < line; l++)
                 {
-                    picPosWithNumArray[i] += OCRResult[i * line + l] + "\n";
+                    picPosWithContent[i] += OCRResult[i * line + l] + "\n";
                 }
-                picPosWithNumArray[i] = picPosWithNumArray[i].Substring(0, picPosWithNumArray[i].Length - 1);
-                UnityEngine.Debug.Log(picPosWithNumArray[i]);
+                picPosWithContent[i] = picPosWithContent[i].Substring(0, picPosWithContent[i].Length - 1);
+                UnityEngine.Debug.Log(picPosWithContent[i]);
             }
         }
         else
         {
-            for (int i = 0; i < picPosWithNumArray.Length - 1; i++)
+            for (int i = 0; i < picPosWithContent.Length - 1; i++)
             {
                 for (int l = 0; l < line; l++)
                 {
-                    picPosWithNumArray[i] += OCRResult[i * line + l] + "\n";
+                    picPosWithContent[i] += OCRResult[i * line + l] + "\n";
                 }
-                picPosWithNumArray[i] = picPosWithNumArray[i].Substring(0, picPosWithNumArray[i].Length - 1);
+                picPosWithContent[i] = picPosWithContent[i].Substring(0, picPosWithContent[i].Length - 1);
             }
-            for (int i = temp; i > 0; i--)
+            for (int i = contentRemainder; i > 0; i--)
             {
-                picPosWithNumArray[picPosWithNumArray.Length - 1] += OCRResult[OCRResult.Length - i] + "\n";
+                picPosWithContent[picPosWithContent.Length - 1] += OCRResult[OCRResult.Length - i] + "\n";
             }
-            picPosWithNumArray[picPosWithNumArray.Length - 1] = picPosWithNumArray[picPosWithNumArray.Length - 1].Substring(0, picPosWithNumArray[picPosWithNumArray.Length - 1].Length - 1);
+            picPosWithContent[picPosWithContent.Length - 1] = picPosWithContent[picPosWithContent.Length - 1].Substring(0, picPosWithContent[picPosWithContent.Length - 1].Length - 1);
         }
 
         // The group text is taken from the field as OnProofreading marked it, red tags included,
         // so String.Replace changes only the current group. The new text keeps the red tags until
         // the next navigation strips them.
-        ImageManager._instance.TextField.text = ImageManager._instance.TextField.text.Replace(picPosWithNumArray[proofreadingIndex], "<color=red>" + proofreadingInputField.text + "</color>");
+        ImageManager._instance.TextField.text = ImageManager._instance.TextField.text.Replace(picPosWithContent[proofreadingIndex], "<color=red>" + proofreadingInputField.text + "</color>");
 
     }
 
@@ -2300,27 +2300,27 @@ public class SecondPageManager : MonoBehaviour
             byte[] newResultByte;
             if (ImageManager._instance.subPicCount > 0)
             {
-                string str3 = string.Empty;
+                string subTextureStr = string.Empty;
                 for (int i = 0; i < ImageManager._instance.subPicCount; i++)
                 {
                     // Each picture appends
                     // "SubTexture<row>,<width>,<height>,<byteCount>,<base64>". AllPutOut splits on
                     // "SubTexture" and reads fields 0, 1, 2 and 4. Row, size and bytes all come
                     // from the arrays SortPic ordered.
-                    str3 += "SubTexture" + picRealIndex_Y[i] + "," + picTexture[i].width + "," + picTexture[i].height + "," + SubPicToSort[i].Length + "," + System.Convert.ToBase64String(SubPicToSort[i]);
+                    subTextureStr += "SubTexture" + picRealIndex_Y[i] + "," + picTexture[i].width + "," + picTexture[i].height + "," + SubPicToSort[i].Length + "," + System.Convert.ToBase64String(SubPicToSort[i]);
 
                 }
-                byte[] newResultByte3 = System.Text.Encoding.Default.GetBytes(str3);
+                byte[] newSubTextureByte = System.Text.Encoding.Default.GetBytes(subTextureStr);
                 // Joins the type/text bytes and the picture bytes into one buffer with no
                 // separator. The leading "SubTexture" marks the boundary.
-                newResultByte = new byte[newTypeByte.Length + newResultByte3.Length];
+                newResultByte = new byte[newTypeByte.Length + newSubTextureByte.Length];
                 for (int i = 0; i < newTypeByte.Length; i++)
                 {
                     newResultByte[i] = newTypeByte[i];
                 }
-                for (int i = 0; i < newResultByte3.Length; i++)
+                for (int i = 0; i < newSubTextureByte.Length; i++)
                 {
-                    newResultByte[newTypeByte.Length + i] = newResultByte3[i];
+                    newResultByte[newTypeByte.Length + i] = newSubTextureByte[i];
                 }
             }
             else
@@ -2494,30 +2494,30 @@ public class SecondPageManager : MonoBehaviour
                     string[] subPicSplit = { "SubTexture" };
                     // Chunk 0 is the text. Each later chunk is one picture record, so there are
                     // Length - 1 pictures.
-                    string[] subPicSplit2 = contentSplitContent[1].Split(subPicSplit, System.StringSplitOptions.RemoveEmptyEntries);
-                    Debug.Log(subPicSplit2.Length + subPicSplit2[0]);
+                    string[] subPicSplitContent = contentSplitContent[1].Split(subPicSplit, System.StringSplitOptions.RemoveEmptyEntries);
+                    Debug.Log(subPicSplitContent.Length + subPicSplitContent[0]);
                     string[] strs = new string[] { "\n" };
-                    string[] textSplit = subPicSplit2[0].Split(strs, System.StringSplitOptions.None);
+                    string[] textSplit = subPicSplitContent[0].Split(strs, System.StringSplitOptions.None);
                     Debug.Log(textSplit.Length);
-                    int[] subTextureRealIndex = new int[subPicSplit2.Length - 1];
-                    int[] subTextureWidth = new int[subPicSplit2.Length - 1];
-                    int[] subTextureHeight = new int[subPicSplit2.Length - 1];
-                    if (subPicSplit2.Length > 1)
+                    int[] subTextureRealIndex = new int[subPicSplitContent.Length - 1];
+                    int[] subTextureWidth = new int[subPicSplitContent.Length - 1];
+                    int[] subTextureHeight = new int[subPicSplitContent.Length - 1];
+                    if (subPicSplitContent.Length > 1)
                     {
                         UnityEngine.Debug.Log("有图片");
-                        for (int n = 1; n < subPicSplit2.Length; n++)
+                        for (int n = 1; n < subPicSplitContent.Length; n++)
                         {
-                            string[] subInfo = subPicSplit2[n].Split(new char[] { ',' });
-                            byte[] bT = System.Convert.FromBase64String(subInfo[4]);
+                            string[] subInfo = subPicSplitContent[n].Split(new char[] { ',' });
+                            byte[] subPicByte = System.Convert.FromBase64String(subInfo[4]);
 
                             subTextureRealIndex[n - 1] = int.Parse(subInfo[0]);
                             subTextureWidth[n - 1] = int.Parse(subInfo[1]);
                             subTextureHeight[n - 1] = int.Parse(subInfo[2]);
-                            allPutOutByte.Add(n - 1, bT);
+                            allPutOutByte.Add(n - 1, subPicByte);
                         }
                         // With exactly one picture, text lines before its row go above it and the
                         // remaining lines go below.
-                        if (subPicSplit2.Length == 2)
+                        if (subPicSplitContent.Length == 2)
                         {
                             for (int j = 0; j < subTextureRealIndex[0]; j++)
                             {
@@ -2660,7 +2660,7 @@ public class SecondPageManager : MonoBehaviour
                     {
                         UnityEngine.Debug.Log("有1张图片没文字");
                         string[] subInfo = textSplit[0].Split(new char[] { ',' });
-                        byte[] bT = System.Convert.FromBase64String(subInfo[4]);
+                        byte[] subPicByte = System.Convert.FromBase64String(subInfo[4]);
 
                         NPOI.XWPF.UserModel.XWPFParagraph pictureParagraph = doc.CreateParagraph();
                         pictureParagraph.Alignment = NPOI.XWPF.UserModel.ParagraphAlignment.CENTER;
@@ -2670,11 +2670,11 @@ public class SecondPageManager : MonoBehaviour
                         {
                             float scaleX = int.Parse(subInfo[1]) / 986.0f;
                             float newHeight = int.Parse(subInfo[2]) / scaleX;
-                            pictureRun.AddPicture(byte2stream(bT), (int)NPOI.XWPF.UserModel.PictureType.JPEG, "1.png", 4930000, (int)(newHeight * 5000));
+                            pictureRun.AddPicture(byte2stream(subPicByte), (int)NPOI.XWPF.UserModel.PictureType.JPEG, "1.png", 4930000, (int)(newHeight * 5000));
                         }
                         else
                         {
-                            pictureRun.AddPicture(byte2stream(bT), (int)NPOI.XWPF.UserModel.PictureType.JPEG, "1.png", Mathf.Clamp(int.Parse(subInfo[1]) * 5000, 0, 4930000), int.Parse(subInfo[2]) * 5000);
+                            pictureRun.AddPicture(byte2stream(subPicByte), (int)NPOI.XWPF.UserModel.PictureType.JPEG, "1.png", Mathf.Clamp(int.Parse(subInfo[1]) * 5000, 0, 4930000), int.Parse(subInfo[2]) * 5000);
                         }
                     }
                     else
@@ -2702,9 +2702,9 @@ public class SecondPageManager : MonoBehaviour
         if (DllScript.GetSaveFileName(Saveofn))
         {
             string[] splitSave = { "\0" };
-            string[] splitSave2 = Saveofn.file.Split(splitSave, System.StringSplitOptions.RemoveEmptyEntries);
-            int indexSave = splitSave2[0].IndexOf("\\");
-            SavePath = splitSave2[0].Insert(indexSave, "/");
+            string[] splitSaveContent = Saveofn.file.Split(splitSave, System.StringSplitOptions.RemoveEmptyEntries);
+            int indexSave = splitSaveContent[0].IndexOf("\\");
+            SavePath = splitSaveContent[0].Insert(indexSave, "/");
             SavePath = SavePath.Replace(@"\", "/");
             FileInfo file = new System.IO.FileInfo(SavePath);
             if (file.Exists)
@@ -2906,9 +2906,9 @@ public class SecondPageManager : MonoBehaviour
             if (DllScript.GetSaveFileName(Saveofn))
             {
                 string[] splitSave = { "\0" };
-                string[] splitSave2 = Saveofn.file.Split(splitSave, System.StringSplitOptions.RemoveEmptyEntries);
-                int indexSave = splitSave2[0].IndexOf("\\");
-                SavePath = splitSave2[0].Insert(indexSave, "/");
+                string[] splitSaveContent = Saveofn.file.Split(splitSave, System.StringSplitOptions.RemoveEmptyEntries);
+                int indexSave = splitSaveContent[0].IndexOf("\\");
+                SavePath = splitSaveContent[0].Insert(indexSave, "/");
                 SavePath = SavePath.Replace(@"\", "/");
                 FileInfo file = new System.IO.FileInfo(SavePath);
                 System.IntPtr handle = DllScript.GetForegroundWindow();
