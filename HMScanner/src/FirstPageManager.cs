@@ -316,20 +316,20 @@ public class FirstPageManager : MonoBehaviour
                 if (new Version(UpdateManager.oldversion) < new Version(UpdateManager.nowVersion))
                 {
                     //每次启动间隔7天更新一次提醒
-                    string now = PlayerPrefs.GetString("showUpdatwPanel", String.Empty);
-                    Debug.Log(now);
-                    DateTime now1 = DateTime.Now;
-                    if (now != String.Empty)
+                    string lastShowTime = PlayerPrefs.GetString("showUpdatwPanel", String.Empty);
+                    Debug.Log(lastShowTime);
+                    DateTime now = DateTime.Now;
+                    if (lastShowTime != String.Empty)
                     {
-                        DateTime oldtime = DateTime.Parse(now);
+                        DateTime oldtime = DateTime.Parse(lastShowTime);
                         // Duration makes the gap positive either way, so a stored time in the
                         // future counts too. The panel reappears only after more than 7 whole
                         // days.
-                        TimeSpan distime = oldtime.Subtract(now1).Duration();
+                        TimeSpan distime = oldtime.Subtract(now).Duration();
                         Debug.Log(distime.Days);
                         if (distime.Days > 7)
                         {
-                            PlayerPrefs.SetString("showUpdatwPanel", now1.ToString());
+                            PlayerPrefs.SetString("showUpdatwPanel", now.ToString());
                             string updatecontent = json["data"]["UpdateContent"].ToString();
                             versionText.text = "检测到最新版本 , 点击立即更新";
                             updateContent.text = "版本" + UpdateManager.nowVersion + "\n" + updatecontent;
@@ -345,9 +345,9 @@ public class FirstPageManager : MonoBehaviour
                     }
                     
                     //第一次也提示更新
-                    if (now == String.Empty)
+                    if (lastShowTime == String.Empty)
                     {
-                        PlayerPrefs.SetString("showUpdatwPanel", now1.ToString());
+                        PlayerPrefs.SetString("showUpdatwPanel", now.ToString());
                         string updatecontent = json["data"]["UpdateContent"].ToString();
                         versionText.text = "检测到最新版本 , 点击立即更新";
                         updateContent.text = "版本" + UpdateManager.nowVersion + "\n" + updatecontent;
@@ -637,7 +637,7 @@ public class FirstPageManager : MonoBehaviour
     }
     
     //加载识别图片
-    void LoadImageOK(byte[] strMsg, Texture2D texture,string filename)
+    void LoadImageOK(byte[] bytes, Texture2D texture,string filename)
     {
         // If the slider is closed, the loaded image is dropped. loadNext is set again first, so
         // the files queued after it still load.
@@ -778,11 +778,11 @@ public class FirstPageManager : MonoBehaviour
         Debug.Log(filename);
         document = new PDFDocument(bytes, string.Empty);
         pdfPage = document.GetPageCount();
-        Vector2 tempPage = document.GetPageSize(0);
+        Vector2 pageSize = document.GetPageSize(0);
         // Pages are rendered with their longer side at 1131, using the first page's ratio for all
         // pages. An 842x595 page (ratio about 1.415) renders at 1131x799. Square pages render at
         // 1000x1000.
-        float pageScale = tempPage.x / tempPage.y;
+        float pageScale = pageSize.x / pageSize.y;
         if (pageScale > 1)
         {
             pdfWidth = 1131;

@@ -19,7 +19,7 @@ using UnityEngine.Events;
 /// </summary>
 public class LoadManager : MonoBehaviour
 {
-    public delegate void FileHandler(byte[] strMsg, Texture2D texture, string filename);
+    public delegate void FileHandler(byte[] bytes, Texture2D texture, string filename);
     public delegate void ImageHandler(string url);
     public static LoadManager _instance;
 
