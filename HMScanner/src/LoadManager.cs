@@ -671,14 +671,14 @@ public class RightMouseBtnListManager : MonoBehaviour
             
             LoadManager._instance.AddBuryingPoint("RightMouseBtn_LeftRotate");
             SecondPageManager._instance.ImageRotate(false, SecondPageManager._instance.rightMouseBtnToDelete);
-            Destroy(SecondPageManager._instance.RightMouseButtonlist);
+            Destroy(SecondPageManager._instance.openRightMouseButtonList);
         });
 
         RightMouseButtonList_rightRotateBtn.onClick.AddListener(() => {
             
             LoadManager._instance.AddBuryingPoint("RightMouseBtn_RightRotate");
             SecondPageManager._instance.ImageRotate(true, SecondPageManager._instance.rightMouseBtnToDelete);
-            Destroy(SecondPageManager._instance.RightMouseButtonlist);
+            Destroy(SecondPageManager._instance.openRightMouseButtonList);
         });
 
         RightMouseButtonList_deleteBtn.onClick.AddListener(() => {
@@ -688,7 +688,7 @@ public class RightMouseBtnListManager : MonoBehaviour
             Debug.Log("要移出个数：" + SecondPageManager._instance.itemToDelete.Count);
             SecondPageManager._instance.SureToDelete();
 
-            Destroy(SecondPageManager._instance.RightMouseButtonlist);
+            Destroy(SecondPageManager._instance.openRightMouseButtonList);
         });
 
         RightMouseButtonList_deleteAllBtn.onClick.AddListener(() => {
@@ -701,7 +701,7 @@ public class RightMouseBtnListManager : MonoBehaviour
             }
             Debug.Log("要移出个数："+ SecondPageManager._instance.itemToDelete.Count);
             SecondPageManager._instance.SureToDelete();
-            Destroy(SecondPageManager._instance.RightMouseButtonlist);
+            Destroy(SecondPageManager._instance.openRightMouseButtonList);
         });
     }
 }

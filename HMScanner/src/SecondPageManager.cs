@@ -189,7 +189,7 @@ public class SecondPageManager : MonoBehaviour
     private Button RotateBtn_Right;
     public bool toReRecognize;
     public bool RightDownCanInstantiate = true;
-    public GameObject RightMouseButtonlist;
+    public GameObject openRightMouseButtonList;
     public GameObject RightMouseButtonList;
     private string SavePath = string.Empty;
     public GameObject OCRWrongPanel;
@@ -2004,9 +2004,9 @@ public class SecondPageManager : MonoBehaviour
         // menu is destroyed first so only one exists.
         if (Input.GetMouseButtonDown(1) && RightDownCanInstantiate)
         {
-            if (RightMouseButtonlist != null)
+            if (openRightMouseButtonList != null)
             {
-                Destroy(RightMouseButtonlist);
+                Destroy(openRightMouseButtonList);
             }
             Ray ray = Camera.main.ScreenPointToRay(Input.mousePosition);
             RaycastHit hit;
@@ -2018,7 +2018,7 @@ public class SecondPageManager : MonoBehaviour
                     if (hit.collider.name == item.name)
                     {
                         rightMouseBtnToDelete = hit.collider.name;
-                        RightMouseButtonlist = Instantiate(RightMouseButtonList, hit.point, Quaternion.Euler(0, 0, 0), secondPage.transform);
+                        openRightMouseButtonList = Instantiate(RightMouseButtonList, hit.point, Quaternion.Euler(0, 0, 0), secondPage.transform);
                     }
 
                 }
@@ -2027,10 +2027,10 @@ public class SecondPageManager : MonoBehaviour
         }
         else if (Input.GetMouseButtonDown(0))
         {
-            if (RightMouseButtonlist != null && ImageManager._instance.ListCanHide)
+            if (openRightMouseButtonList != null && ImageManager._instance.ListCanHide)
             {
                 UnityEngine.Debug.Log("Destroy");
-                Destroy(RightMouseButtonlist);
+                Destroy(openRightMouseButtonList);
             }
         }
 
