@@ -2420,9 +2420,9 @@ public class SecondPageManager : MonoBehaviour
                             picRealIndex_Y[i] = picRealIndex_Y[j];
                             picRealIndex_Y[j] = tempKey;
 
-                            int index = PicRealPos_X[i];
+                            int tempX = PicRealPos_X[i];
                             PicRealPos_X[i] = PicRealPos_X[j];
-                            PicRealPos_X[j] = index;
+                            PicRealPos_X[j] = tempX;
                         }
                     }
                 }
